@@ -1,0 +1,21 @@
+using System;
+using Plugin.SailPlay.App.Wpf.Base;
+using Plugin.SailPlay.App.Wpf.Models.YPay;
+
+namespace lugin.SailPlay.App.Wpf.ViewModels.YPay
+{
+    public class ScanHandlingViewModel : BaseViewModel
+    {
+        public event Action StartScanRequested;
+
+        public ScanHandlingModel Model => base.Model as ScanHandlingModel;
+
+        public Action<string> _scanHandler
+        {
+            get => Model?.ScanHandler;
+            set => Model.ScanHandler = value;
+        }
+
+        public RelayCommand CloseCommand => new RelayCommand(_ => Model.Close());
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using YandexPay.Sdk.Interfaces;
+
+namespace YandexPay.Sdk.Converters.Transforms;
+
+public class StringTransformer : IStringTransformer
+{
+    public bool CanProcess(string input)
+    {
+        return input.StartsWith("p.on") || input.StartsWith("s.on");
+    }
+
+    public object Convert(string input)
+    {
+        return input;
+    }
+
+    public string Revert(object value)
+    {        
+        if (value is string result)
+        {
+            return result;
+        }
+        else
+        {
+            throw new ArgumentException($"Cannot convert {value.GetType().Name} to a string");
+        }
+    }
+
+    public Type TargetType => typeof(string);
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using YandexPay.Sdk.Interfaces;
+
+namespace YandexPay.Sdk.Services
+{
+    public class TransformerProcessor
+    {
+        private readonly IEnumerable<IStringTransformer> _transformers;
+
+        public TransformerProcessor(IEnumerable<IStringTransformer> transformers)
+        {
+            _transformers = transformers;
+        }
+
+        public string Process(string input)
+        {
+            try
+            {
+                var transformer = _transformers.FirstOrDefault(t => t.CanProcess(input));
+                if (transformer == null)
+                {
+                    throw new InvalidOperationException("Unknown QR payload");
+                }
+                var c = transformer.Convert(input);
+                return transformer.Revert(c);
+            }
+            catch (Exception ex)
+            {
+                Resto.Front.Api.PluginContext.Log.Error(ex.Message, ex);
+                return String.Empty;
+            }
+        }
+
+    }
+}
