@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using Awesome.ViewSession;
+using Awesome.Iiko.ViewSession;
 using Plugin.SailPlay.App.Wpf.Views.YPay;
 using YandexPay.Sdk.Services;
 

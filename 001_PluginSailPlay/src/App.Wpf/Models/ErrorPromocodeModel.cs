@@ -88,7 +88,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
                     PluginContext.ViewSession.ShowView(() =>
                         OrderGuestInfoView.Generator(_orderId, _viewManager, _onError, _operationService));
                 }
-                else if (_windowsParrent == WindowsParrent.Default || _windowsParrent == WindowsParrent.UsePromocodeView)
+                else if (_windowsParrent == WindowsParrent.Default || _windowsParrent == WindowsParrent.UsePromocode)
                 {
                     PluginContext.ViewSession.ShowView(() =>
                         UsePromocodeView.Generator(_orderId, _viewManager, _onError, _operationService));

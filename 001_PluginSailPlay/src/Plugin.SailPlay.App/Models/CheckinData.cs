@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Plugin.SailPlay.App.Helpers;
-using PluginContext = Plugin.SailPlay.App.Utils.PluginContext;
+using PluginContext = Plugin.SailPlay.PluginContext;
 
 namespace Plugin.SailPlay.App.Models
 {

@@ -1,4 +1,3 @@
-using Plugin.SailPlay.App.Enums;
 using Plugin.SailPlay.App.Helpers;
 using Plugin.SailPlay.App.Interfaces;
 using Plugin.SailPlay.App.Wpf.Base;

@@ -1,5 +1,4 @@
 using System;
-using Plugin.SailPlay.App.Enums;
 using Plugin.SailPlay.App.Helpers;
 using Plugin.SailPlay.App.Wpf.Base;
 using Plugin.SailPlay.App.Wpf.Helpers;

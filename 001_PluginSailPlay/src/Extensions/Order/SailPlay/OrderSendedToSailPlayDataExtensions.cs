@@ -1,4 +1,3 @@
-using Plugin.Sdk.Helpers;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 

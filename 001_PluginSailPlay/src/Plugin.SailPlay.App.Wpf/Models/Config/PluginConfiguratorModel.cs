@@ -1,6 +1,5 @@
 using System;
 using Plugin.SailPlay.App.Helpers.Config;
-using Plugin.SailPlay.App.ModelProperties;
 using Plugin.SailPlay.App.Models;
 using Plugin.SailPlay.App.Wpf.Base;
 using Resto.Front.Api.UI;

@@ -14,9 +14,9 @@ namespace Plugin.SailPlay.App.Helpers.Config
     /// </summary>
     public class YQuickPayConfigLoader : BaseConfigLoader<YPayConfiguration>
     {
-        public static string FileName = "sail_play_config.xml";
+        public static string FileName = "y_quick_pay_config.xml";
 
-        protected override string BaseConfigFileName => "base.sail_play_config.xml";
+        protected override string BaseConfigFileName => "base.y_quick_pay_config.xml";
         
         protected override string ConfigFileName => FileName;
 

@@ -61,7 +61,7 @@ namespace Plugin.SailPlay.App.Handlers
                         OpenMtsPremiumConfigurator));
                 }
 
-                if (PluginContext.Config.EnabledMtsPremium)
+                if (PluginContext.Config.EnabledMtsCashback)
                 {
                     _disposable.Add(PluginContext.Operations.AddButtonToPluginsMenu(
                         CultureHelper.GetCultureString("string_mts_cashback_configuration"),

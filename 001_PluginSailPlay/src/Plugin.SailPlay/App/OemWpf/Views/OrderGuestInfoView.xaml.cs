@@ -1,6 +1,5 @@
 using Awesome.Iiko.ViewSession;
 using Clients.SailPlay.Base.Extensions;
-using Nager.Country;
 using Plugin.SailPlay.App.Helpers;
 using Plugin.SailPlay.App.Wpf.Base;
 using Plugin.SailPlay.App.Wpf.Helpers;

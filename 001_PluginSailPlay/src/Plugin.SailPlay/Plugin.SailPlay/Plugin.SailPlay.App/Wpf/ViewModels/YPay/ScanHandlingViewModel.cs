@@ -2,7 +2,7 @@ using System;
 using Plugin.SailPlay.App.Wpf.Base;
 using Plugin.SailPlay.App.Wpf.Models.YPay;
 
-namespace lugin.SailPlay.App.Wpf.ViewModels.YPay
+namespace Plugin.SailPlay.App.Wpf.ViewModels.YPay
 {
     public class ScanHandlingViewModel : BaseViewModel
     {

@@ -1,11 +1,10 @@
 using System;
-using Plugin.SailPlay.App.CommonModules;
 using Plugin.SailPlay.App.Wpf.Base;
 using Plugin.SailPlay.App.Wpf.Models.YPay;
 using Resto.Front.Api;
 using Serilog;
 
-namespace lugin.SailPlay.App.Wpf.ViewModels.YPay
+namespace Plugin.SailPlay.App.Wpf.ViewModels.YPay
 {
     public class ScanRequestHandlingViewModel : BaseViewModel
     {

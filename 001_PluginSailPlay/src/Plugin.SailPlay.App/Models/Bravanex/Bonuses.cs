@@ -1,0 +1,7 @@
+namespace Plugin.SailPlay.App.Models.Bravanex
+{
+    public class Bonuses
+    {
+        public string BonusBalance { get; set; }
+    }
+}

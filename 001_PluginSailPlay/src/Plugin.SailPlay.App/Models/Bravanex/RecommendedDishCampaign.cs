@@ -1,0 +1,7 @@
+namespace Plugin.SailPlay.App.Models.Bravanex
+{
+    public class RecommendedDishCampaign
+    {
+        public string Sku { get; set; }
+    }
+}

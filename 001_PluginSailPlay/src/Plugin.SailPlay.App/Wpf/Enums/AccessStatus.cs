@@ -1,0 +1,7 @@
+namespace Plugin.SailPlay.App.Wpf.Enums
+{
+    public enum AccessStatus
+    {
+        None, Success, Warning, Fail
+    }
+}

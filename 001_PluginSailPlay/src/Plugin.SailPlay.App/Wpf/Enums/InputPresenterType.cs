@@ -1,0 +1,7 @@
+namespace Plugin.SailPlay.App.Wpf.Enums
+{
+    public enum InputPresenterType
+    {
+        None, PinCode, PhoneNumber, Date, Password
+    }
+}
