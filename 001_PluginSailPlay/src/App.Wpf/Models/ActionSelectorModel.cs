@@ -16,6 +16,7 @@ using static Plugin.SailPlay.App.Helpers.PromocodeHelper;
 using static Plugin.SailPlay.App.Helpers.QuickCheckinHelper;
 using Plugin.SailPlay.App.Wpf.Enums;
 using Plugin.SailPlay.App.Helpers;
+using Plugin.SailPlay.App.Extensions;
 
 namespace Plugin.SailPlay.App.Wpf.Models
 {

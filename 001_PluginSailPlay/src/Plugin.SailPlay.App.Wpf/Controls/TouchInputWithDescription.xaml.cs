@@ -180,13 +180,13 @@ namespace Plugin.SailPlay.App.Wpf.Controls
                         _ =>
                         {
                             return PresenterType == InputPresenterType.PinCode ?
-                                new Sdk.Wpf.Converters.Presenters.PinCodePresenter().Convert(_)
+                                new Converters.Presenters.PinCodePresenter().Convert(_)
                                 : PresenterType == InputPresenterType.PhoneNumber ?
-                                    new Sdk.Wpf.Converters.Presenters.PhonePresenter().Convert(_)
+                                    new Converters.Presenters.PhonePresenter().Convert(_)
                                     : PresenterType == InputPresenterType.Date ?
-                                        new Sdk.Wpf.Converters.Presenters.DatePresenter().Convert(_) :
+                                        new Converters.Presenters.DatePresenter().Convert(_) :
                                         PresenterType == InputPresenterType.Password ?
-                                            new Sdk.Wpf.Converters.Presenters.PasswordPresenter().Convert(_) :
+                                            new Converters.Presenters.PasswordPresenter().Convert(_) :
                                             !string.IsNullOrEmpty(_) ? _ : string.Empty;
                         })
                     .DisposeWith(disposable);

@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using Clients.MtsPremium.Enum;
 using Clients.SailPlay.Enums;
 using Clients.SailPlay.Params;
+using Plugin.SailPlay.App.Extensions;
 using Plugin.SailPlay.App.Extensions.Order.Mts;
 using Plugin.SailPlay.App.Extensions.Order.SailPlay;
 using Plugin.SailPlay.App.Models;

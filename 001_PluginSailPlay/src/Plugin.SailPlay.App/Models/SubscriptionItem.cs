@@ -10,6 +10,7 @@ namespace Plugin.SailPlay.App.Models
     {
         public string Name { get; set; }
         public int DaysLeft { get; set; }
+        public string Description { get; set; }
 
         public static SubscriptionItem Create(Clients.SailPlay.Models.MarketingAction action, TagEvent tag)
         {

@@ -23,7 +23,7 @@ namespace Plugin.SailPlay.App.Wpf.Views
             InitializeComponent();
             CultureHelper.SetLanguageDictionary(this);
         }
-        public static Window Generator(Guid orderGuid, IViewManager viewManager, Action<Exception> onError, IOperationService operationService, string promocode, WindowsParrent windowsParrent)
+        public static Window Generator(Guid orderGuid, IViewManager viewManager, Action<Exception> onError, IOperationService operationService, string promocode, WindowsParrent windowsParrent = WindowsParrent.Default)
         {
             var view = new ErrorPromocodeView();
             var model = new ErrorPromocodeModel(orderGuid, viewManager, onError, operationService ?? PluginContext.Operations, promocode, windowsParrent);

@@ -809,13 +809,13 @@ namespace Plugin.SailPlay.App.Wpf.Models
 
                     SetLoadingMessage(CultureHelper.GetCultureString("string_request_for_information_by_promo_code"));
                     PromocodeStatus = PromocodeHelper.CheckPromocode(Promocode, phoneUser);
-                    if (PromocodeStatus == PromocodeHelper.PromocodeStatus.Default)
+                    if (PromocodeStatus == PromocodeHelper.PromocodeStatus.Applied)
                     {
                         order.SetPromocodeData(Promocode, _operationService);
                         GoToSuccessfulPromocodeView(PromocodeAction.Default);
                     }
                     else if (PromocodeStatus == PromocodeHelper.PromocodeStatus.NotFound ||
-                             PromocodeStatus == PromocodeHelper.PromocodeStatus.NotActive ||
+                             PromocodeStatus == PromocodeHelper.PromocodeStatus.NotAvailable ||
                              PromocodeStatus == PromocodeHelper.PromocodeStatus.TimeOut)
                     {
                         order.SetPromocodeStatus(PromocodeStatus, _operationService);
@@ -1211,7 +1211,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
                     order.SetPromocodeStatus(PromocodeStatus, null);
                     GoToErrorPromocodeView(promocode);
                 }
-                else if (PromocodeHelper.CheckPromocode(promocode, null) != PromocodeHelper.PromocodeStatus.Default)
+                else if (PromocodeHelper.CheckPromocode(promocode, null) != PromocodeHelper.PromocodeStatus.Applied)
                 {
                     PromocodeStatus = PromocodeHelper.PromocodeStatus.MtsCashBackNotFound;
                     order.SetPromocodeStatus(PromocodeStatus, null);
@@ -1254,7 +1254,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
                         var resultPromocodeData =
                             BarcodeScannedHelper.OnBonusLinkScanned(barcode, order, _operationService, _viewManager);
 
-                        if (resultPromocodeData == PromocodeHelper.PromocodeStatus.Default)
+                        if (resultPromocodeData == PromocodeHelper.PromocodeStatus.Applied)
                         {
                             RemovePromocode();
                             PromocodeStatus = PromocodeHelper.PromocodeStatus.Disabled;

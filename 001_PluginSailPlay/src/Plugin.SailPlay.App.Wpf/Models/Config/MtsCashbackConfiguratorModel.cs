@@ -1,4 +1,5 @@
 using System;
+using LazyCache;
 using System.Net;
 using Clients.MtsCashback.Clients;
 using Clients.MtsCashback.Enums;

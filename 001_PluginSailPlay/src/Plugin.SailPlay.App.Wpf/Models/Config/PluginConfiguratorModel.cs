@@ -1,4 +1,5 @@
 using System;
+using LazyCache;
 using Plugin.SailPlay.App.Helpers.Config;
 using Plugin.SailPlay.App.Models;
 using Plugin.SailPlay.App.Wpf.Base;

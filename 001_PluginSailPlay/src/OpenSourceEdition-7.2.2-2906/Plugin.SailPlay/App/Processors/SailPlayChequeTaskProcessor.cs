@@ -84,7 +84,7 @@ namespace Plugin.SailPlay.App.Processors
                     return null;
                 }
 
-                var order = PluginContext.Operations.GetOrderById(chequeTask.OrderId);
+                var order = PluginContext.Operations.GetOrderById(chequeTask.OrderId.Value);
 
                 var afterCheque = new XElement("left");
 

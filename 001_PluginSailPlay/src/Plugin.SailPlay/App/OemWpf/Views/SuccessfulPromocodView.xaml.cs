@@ -27,7 +27,7 @@ namespace Plugin.SailPlay.App.Wpf.Views
         }
 
         public static Window Generator(Guid orderGuid, IViewManager viewManager, Action<Exception> onError, IOperationService operationService,
-            PromocodeAction promocodeAction, WindowsParrent windowsParrent)
+            PromocodeAction promocodeAction = PromocodeAction.Default, WindowsParrent windowsParrent = WindowsParrent.Default)
         {
             var view = new SuccessfulPromocodView();
 

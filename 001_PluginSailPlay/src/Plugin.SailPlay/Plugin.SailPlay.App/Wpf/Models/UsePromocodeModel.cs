@@ -138,8 +138,8 @@ namespace Plugin.SailPlay.App.Wpf.Models
 
             if (!IsPromocodeActivated)
             {
-                PromocodeStatus = PromocodeHelper.CheckPromocode(Promocode, userPhone: userPhone);
-                if (PromocodeStatus == PromocodeHelper.PromocodeStatus.Success)
+                PromocodeStatus = PromocodeHelper.CheckPromocode(Promocode, userPhone);
+                if (PromocodeStatus == PromocodeHelper.PromocodeStatus.Applied)
                 {
                     order.SetPromocodeData(Promocode, _operationService);
                     IsPromocodeActivated = true;
@@ -216,7 +216,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
                     else if (bonusLinkValidationResult.IsValid)
                     {
                         var promocodeStatus = BarcodeScannedHelper.OnBonusLinkScanned(barcode, order, _operationService, _viewManager);
-                        if (promocodeStatus == PromocodeHelper.PromocodeStatus.Success)
+                        if (promocodeStatus == PromocodeHelper.PromocodeStatus.Applied)
                         {
                             RemovePromocode();
                             PromocodeStatus = PromocodeHelper.PromocodeStatus.Disabled;
@@ -291,7 +291,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
                     order.SetPromocodeStatus(PromocodeStatus);
                     GoToErrorPromocodeView(promocodeData);
                 }
-                else if (PromocodeHelper.CheckPromocode(promocodeData) != PromocodeHelper.PromocodeStatus.Success)
+                else if (PromocodeHelper.CheckPromocode(promocodeData) != PromocodeHelper.PromocodeStatus.Applied)
                 {
                     PromocodeStatus = PromocodeHelper.PromocodeStatus.MtsCashBackNotFound;
                     order.SetPromocodeStatus(PromocodeStatus);

@@ -223,7 +223,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
 		{
 			try
 			{
-				string phone = Helpers.KeyboardHelper.ShowKeyboard(
+				string phone = KeyboardHelper.ShowKeyboard(
 				_viewManager,
 				ViewModel.Window,
 				CultureHelper.GetCultureString("string_enter_phone_number_title"),
@@ -247,7 +247,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
 		{
 			try
 			{
-				Code = Helpers.KeyboardHelper.ShowKeyboard(
+				Code = KeyboardHelper.ShowKeyboard(
 				_viewManager,
 				ViewModel.Window,
 				CultureHelper.GetCultureString("string_enter_code_from_sms"),
@@ -267,7 +267,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
 		{
 			try
 			{
-				CardNumber = Helpers.KeyboardHelper.ShowKeyboard(
+				CardNumber = KeyboardHelper.ShowKeyboard(
 				_viewManager,
 				ViewModel.Window,
 				CultureHelper.GetCultureString("string_enter_card_number_title"),

@@ -1,4 +1,5 @@
 using Awesome.Iiko.ViewSession;
+using Plugin.SailPlay.App.Helpers;
 using Plugin.SailPlay.App.Wpf.Base;
 using Plugin.SailPlay.App.Wpf.Helpers;
 using Plugin.SailPlay.App.Wpf.Models.YPay;
@@ -18,6 +19,8 @@ namespace Plugin.SailPlay.App.Wpf.Views.YPay
         public ScanHandlingView()
         {
             InitializeComponent();
+
+            CultureHelper.SetLanguageDictionary(this);
         }
 
         public static Window Generator(Action<Exception> errorHandler, Action<string> scanHandler)

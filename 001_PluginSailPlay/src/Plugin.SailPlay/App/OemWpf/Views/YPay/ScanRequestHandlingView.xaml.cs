@@ -1,3 +1,4 @@
+using Plugin.SailPlay.App.Helpers;
 using Plugin.SailPlay.App.Wpf.Base;
 using Plugin.SailPlay.App.Wpf.Models.YPay;
 using Plugin.SailPlay.App.Wpf.ViewModels.YPay;
@@ -14,6 +15,8 @@ namespace Plugin.SailPlay.App.Wpf.Views.YPay
         public ScanRequestHandlingView()
         {
             InitializeComponent();
+
+            CultureHelper.SetLanguageDictionary(this);
         }
 
         public static Window Generator(Action<Exception> errorHandler)

@@ -1,0 +1,60 @@
+using Plugin.SailPlay.App.Validators;
+using Plugin.SailPlay.App.Wpf.Base;
+using Plugin.SailPlay.App.Wpf.Models;
+
+namespace Plugin.SailPlay.App.Wpf.ViewModels
+{
+    internal class GuestCheckinViewModel : BaseViewModel
+    {
+        #region Properties
+        public GuestCheckinModel Model => base.Model as GuestCheckinModel;
+
+        public string Phone
+        {
+            get => Model?.Phone;
+            set
+            {
+                Model.Phone = value;
+            }
+        }
+
+        public string CardNumber
+        {
+            get => Model?.CardNumber;
+            set
+            {
+                Model.CardNumber = value;
+            }
+        }
+
+        public bool IsPhoneEnabled => Model?.IsPhoneEnabled ?? false;
+
+        public bool IsCardNumberEnabled => Model?.IsCardNumberEnabled ?? false;
+        #endregion Properties
+
+        #region Commands
+        public RelayCommand CloseCommand =>
+            new RelayCommand(_ =>
+            {
+                Model?.ClosePopUp();
+            });
+
+        public RelayCommand BackCommand =>
+            new RelayCommand(_ =>
+            {
+                Model?.GoToBackPopUp();
+            });
+
+        public RelayCommand GoToUserInfoCommand =>
+            new RelayCommand(_ =>
+            {
+                Model?.GoToUserInfo();
+            }, _ => new PhoneValidator().Validate(Phone).IsValid || new CardNumberValidator().Validate(CardNumber).IsValid);
+        #endregion Commands
+
+        public GuestCheckinViewModel()
+        {
+            base.Model = base.Model ?? new GuestCheckinModel();
+        }
+    }
+}
