@@ -392,7 +392,7 @@ namespace Resto.Front.Api.InMemory
 
         public IReadOnlyList<IPaymentType> GetPaymentTypes() => PaymentTypes.ToArray();
         public IPaymentType GetPaymentTypeById(Guid paymentTypeId) => PaymentTypes.FirstOrDefault(t => t.Id == paymentTypeId) ?? throw new EntityNotFoundException($"Payment type {paymentTypeId} not found");
-        public string GetPaymentSystemKey(IPaymentType paymentType) => ((PaymentType)paymentType).PaymentSystemKey;
+        public string GetPaymentSystemKey(IPaymentType paymentType) => ((PaymentType)paymentType).PaymentSystemKey ?? string.Empty;
         public IReadOnlyList<IProduct> GetAllProducts() => Products.ToArray();
         public IProduct TryGetProductById(Guid productId) => Products.FirstOrDefault(p => p.Id == productId);
         public IProduct GetProductById(Guid productId) => TryGetProductById(productId) ?? throw new EntityNotFoundException($"Product {productId} not found");

@@ -19,6 +19,8 @@ using Clients.SailPlay.Clients;
 using Clients.SailPlay.Interfaces;
 using Clients.SailPlay.Models;
 using LazyCache;
+using LazyCache.Providers;
+using Microsoft.Extensions.Caching.Memory;
 using Ninject.Modules;
 using Plugin.SailPlay.App.Helpers.Config;
 using Plugin.SailPlay.App.Interfaces;
@@ -49,7 +51,7 @@ namespace Plugin.SailPlay.App.DependencyInjection.Modules
             Bind<IPluginIntegrationService>().ToMethod(_ => Host.Integration);
             Bind<ILicensingService>().ToMethod(_ => Host.Licensing);
             Bind<ILogger>().ToMethod(_ => Log.Logger);
-            Bind<IAppCache>().To<CachingService>().InSingletonScope();
+            Bind<IAppCache>().ToConstant(new CachingService(new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions()))));
             Bind<ICredentials>().ToMethod(_ => Host.Operations.AuthenticateByPin(new PluginConfigLoader().Load().PinCode));
             Bind<IViewSession>().To<ViewSession>().InSingletonScope();
 
