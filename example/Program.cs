@@ -26,6 +26,7 @@ namespace Plugin.SailPlay.Example
 
         private static InMemoryHost _host;
         private static Order _order;
+        private static SailPlayServer _sailPlay;
         private static int _logLines, _pipeLines;
         private static readonly string PipeFile = new PipeClient().FilePath;
 
@@ -33,9 +34,11 @@ namespace Plugin.SailPlay.Example
         {
             var configs = Path.Combine(Path.GetTempPath(), "sailplay-example-" + Guid.NewGuid().ToString("N"));
             _host = new InMemoryHost(configs);
+            _host.Settings.UICulture = new CultureInfo("ru-RU");
             var admins = _host.AddRole("Admin", "B_ADM");
             var cashier = _host.AddUser("Cashier", "1111", "79990000001");
             _host.AddUser("Admin", "9999", "79990000002", admins);
+            _host.AddPaymentType("Card", PaymentTypeKind.Card);
             _host.AddPaymentType("Cash", PaymentTypeKind.Cash);
             _host.AddPaymentType("SailPlay", PaymentTypeKind.External, "sailplaypay");
             _host.AddPaymentType("SailPlayDiscount", PaymentTypeKind.External, "sailplay discount");
@@ -44,13 +47,14 @@ namespace Plugin.SailPlay.Example
             _host.AddProduct("Croissant", "1002", 150);
             _host.AddProduct("Cheesecake", "1003", 300);
 
-            var sailPlay = SailPlayServer.Create(SailPlayAddress);
+            var sailPlay = _sailPlay = SailPlayServer.Create(SailPlayAddress);
             sailPlay.AddDepartment("100", "department-key", "1111");
             var guest = sailPlay.AddUser("79991112233", "1234567890");
             guest.FirstName = "Anna";
             sailPlay.AddPoints("79991112233", 500);
             var action = sailPlay.AddAction(new SailPlayAction { Name = "Welcome", DiscountPercent = 10 });
             sailPlay.AddPromocode("WELCOME", action.Id);
+            sailPlay.AddUser(cashier.Code);
 
             using var yandexPay = new YandexPayServer(YPayKey);
             yandexPay.Start();
@@ -165,6 +169,8 @@ namespace Plugin.SailPlay.Example
             foreach (var message in pipe.Skip(_pipeLines)) Console.WriteLine("  bravanex: " + message);
             _pipeLines = pipe.Length;
             foreach (var message in _host.Messages) Console.WriteLine($"  message: [{message.Kind}] {message.Text}");
+            foreach (var purchase in _sailPlay.Purchases)
+                Console.WriteLine($"  SailPlay purchase {purchase.OrderNum}: {purchase.Price}, points +{purchase.PointsDelta} -{purchase.DebitedPoints}{(purchase.Deleted ? ", deleted" : "")}");
             foreach (var popup in _host.ViewManager.Popups) Console.WriteLine($"  popup: [{popup.Kind}] {popup.Title} {popup.Text}");
             if (_order == null) return;
             Console.WriteLine($"  order #{_order.Number} {_order.Status}: sum {_order.FullSum}, to pay {_order.ResultSum}");
