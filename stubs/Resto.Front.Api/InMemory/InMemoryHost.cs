@@ -48,7 +48,7 @@ namespace Resto.Front.Api.InMemory
         public InMemoryNotificationService Notifications { get; } = new InMemoryNotificationService();
         public InMemoryViewManager ViewManager { get; } = new InMemoryViewManager();
         public InMemoryLog Log { get; } = new InMemoryLog();
-        public Restaurant Restaurant { get; } = new Restaurant { Name = "Restaurant", Address = "" };
+        public Restaurant Restaurant { get; } = new Restaurant { Name = "Restaurant", Address = "1 Main Street" };
         public Terminal Terminal { get; } = new Terminal { Name = "Terminal" };
         public TerminalsGroup TerminalsGroup { get; } = new TerminalsGroup { Name = "Terminals group" };
         public HostTerminalSettings Settings { get; } = new HostTerminalSettings { UICulture = CultureInfo.CurrentUICulture };

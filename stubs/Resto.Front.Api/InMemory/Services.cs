@@ -187,7 +187,11 @@ namespace Resto.Front.Api.InMemory
             => Change(order, o => ((PaymentItem)paymentItem).Sum = sum);
 
         public void DeleteExternalPaymentItem(IPaymentItem paymentItem, IOrderStub order)
-            => Change(order, o => o.PaymentList.RemoveAll(p => p.Id == paymentItem.Id));
+        {
+            if (paymentItem is PaymentItem item && (item.IsProcessed || item.TransactionId != Guid.Empty))
+                throw new ConstraintViolationException("A payment item that is processed or being processed can't be deleted");
+            Change(order, o => o.PaymentList.RemoveAll(p => p.Id == paymentItem.Id));
+        }
 
         public void AddOrderExternalData(string key, string value, bool isPublic, IOrderStub order)
             => Change(order, o => o.ExternalData[key] = (value, isPublic), true);

@@ -104,6 +104,7 @@ namespace Plugin.SailPlay.App.Wpf.Models {
                     Count = s.DefaultAmount,
                     ModifierGroup = groupModifier.ProductGroup.Id
                 }).ToList());
+            SelectedModifiers = ModifiersItems.Sum(s => s.Count);
         }
         /// <summary>
         /// Reset modifiers
@@ -151,6 +152,7 @@ namespace Plugin.SailPlay.App.Wpf.Models {
         /// <param name="modifierId">Modifier id</param>
         public void RemoveModifier(object modifierId) {
             _ = Guid.TryParse(modifierId.ToString(), out Guid id);
+            if (ModifiersItems.FirstOrDefault(q => q.Id == id)?.Count > 0)
             ModifiersItems.FirstOrDefault(q => q.Id == id).Count--;
             SelectedModifiers = ModifiersItems.Sum(s => s.Count);
             ModifiersItems = new ObservableCollection<SelectedModifierItem>(ModifiersItems);

@@ -46,7 +46,10 @@ namespace Plugin.SailPlay.App.Helpers
                 OnPromocodeScanned(quickCheckin.Promocode, order, operationService, viewManager);
 
             if (guestAdded)
-                PluginContext.ViewSession.ShowView(() => OrderGuestInfoView.Generator(order.Id, viewManager, ex => { }, operationService));
+                ShowGuestInfo(order.Id, operationService, viewManager);
         }
+
+        private static void ShowGuestInfo(Guid orderId, IOperationService operationService, IViewManager viewManager)
+            => PluginContext.ViewSession.ShowView(() => OrderGuestInfoView.Generator(orderId, viewManager, ex => { }, operationService));
     }
 }

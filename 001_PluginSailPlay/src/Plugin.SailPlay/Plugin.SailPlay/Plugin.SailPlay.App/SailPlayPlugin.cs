@@ -23,6 +23,7 @@ namespace Plugin.SailPlay
 
             PluginContext.Initialize(ReleaseType);
             Main.Run(_subscriptions, ProjectName, ReleaseType, GetType().Assembly.GetName().Version.ToString());
+            _subscriptions.Push(PluginContext.BravanexClientService);
         }
 
         public void Dispose()
