@@ -10,6 +10,7 @@ namespace Awesome.Worker.Base
         readonly string _name;
         readonly TimeSpan _interval;
         readonly Timer _timer = new Timer { AutoReset = false };
+        readonly object _tick = new object();
         volatile bool _running;
 
         protected BaseWorker(string name, TimeSpan interval, ILogger logger)
@@ -47,13 +48,17 @@ namespace Awesome.Worker.Base
 
         void OnTimer(object sender, ElapsedEventArgs e)
         {
-            try
+            lock (_tick)
             {
-                Elapsed();
-            }
-            catch (Exception ex)
-            {
-                Logger?.Error(ex, "Worker {Name} failed: {ErrorMessage}", _name, ex.Message);
+                if (!_running) return;
+                try
+                {
+                    Elapsed();
+                }
+                catch (Exception ex)
+                {
+                    Logger?.Error(ex, "Worker {Name} failed: {ErrorMessage}", _name, ex.Message);
+                }
             }
             lock (_timer)
             {
@@ -63,10 +68,11 @@ namespace Awesome.Worker.Base
             }
         }
 
+        // Waits for a tick in progress, so nothing runs after the worker is disposed.
         public void Dispose()
         {
             Stop();
-            _timer.Dispose();
+            lock (_tick) _timer.Dispose();
         }
     }
 }
