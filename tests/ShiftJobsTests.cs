@@ -118,13 +118,12 @@ namespace Plugin.SailPlay.Tests
         }
 
         [Fact]
-        public void RemoteConfigWorker_WritesTheTerminalConfigIntoTheConfigFiles_AndTheLoadersReadIt()
+        public void RemoteConfig_WritesTheTerminalConfigIntoTheConfigFiles_AndTheLoadersReadIt()
         {
-            string file = null;
-            using var fixture = new PluginFixture(f => file = PutRemoteConfig(f, RemoteConfig()));
+            using var fixture = new PluginFixture();
+            var file = PutRemoteConfigWhenStarted(fixture, RemoteConfig());
             try
             {
-                PluginFixture.WaitUntil(() => fixture.Logged($"File \"{PluginConfigLoader.FileName}\" saved to path"));
 
                 var sailPlay = new SailPlayConfigLoader().Load(false);
                 Assert.Equal(new[] { "1111", "http://localhost/sailplay-remote", "200", "remote-key" },
@@ -160,11 +159,11 @@ namespace Plugin.SailPlay.Tests
         {
             var config = RemoteConfig();
             typeof(TerminalConfig).GetProperty(missing).SetValue(config, null);
-            string file = null;
-            using var fixture = new PluginFixture(f => file = PutRemoteConfig(f, config));
+            using var fixture = new PluginFixture();
+            var file = PutRemoteConfigWhenStarted(fixture, config);
             try
             {
-                PluginFixture.WaitUntil(() => fixture.Logged($"Failed to get remote '{missing}' configuration."));
+                Assert.True(fixture.Logged($"Failed to get remote '{missing}' configuration."));
 
                 var files = new[]
                 {
@@ -235,10 +234,13 @@ namespace Plugin.SailPlay.Tests
             YandexQuickPay = new YandexQuickPaySettings { BranchId = "branch-remote", OrderPrefix = "remote" }
         };
 
-        private static string PutRemoteConfig(PluginFixture fixture, TerminalConfig config)
+        // The workers' first ticks read the config files at start: the remote config is saved once they are loaded, as the worker's next tick does.
+        private static string PutRemoteConfigWhenStarted(PluginFixture fixture, TerminalConfig config)
         {
+            PluginFixture.WaitUntil(() => fixture.Logged($"Config \"{SailPlayConfigLoader.FileName}\" saved to cache"));
             var client = (TerminalClient)PluginContext.Kernel.Get<ITerminalClient>();
             client.Put(fixture.Host.Terminal.Id, new Terminal { Config = config });
+            PluginContext.RemoteConfigService.GetAndSaveRemoteConfigs();
             return Path.Combine(client.Directory, fixture.Host.Terminal.Id + ".json");
         }
 
