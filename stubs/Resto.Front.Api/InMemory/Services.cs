@@ -107,13 +107,11 @@ namespace Resto.Front.Api.InMemory
     public class InMemoryLog : ILog
     {
         readonly List<string> _lines = new List<string>();
-        public bool ToConsole { get; set; }
         public IReadOnlyList<string> Lines { get { lock (_lines) return _lines.ToArray(); } }
 
         void Write(string line)
         {
             lock (_lines) _lines.Add(line);
-            if (ToConsole) Console.WriteLine(line);
         }
 
         public void Info(string message) => Write("INFO " + message);

@@ -31,7 +31,7 @@ namespace Plugin.SailPlay.App.Helpers
         /// <summary>Номер без "+" и без кода страны.</summary>
         public static string GetPhoneWithoutCountryCode(string phone, string cultureKey)
         {
-            var digits = phone?.Replace("+", string.Empty) ?? string.Empty;
+            var digits = WithoutPlus(phone);
             var code = GetCodeCountry(cultureKey);
             return digits.StartsWith(code) ? digits.Substring(code.Length) : digits;
         }
@@ -39,7 +39,7 @@ namespace Plugin.SailPlay.App.Helpers
         /// <summary>Номер без "+" с кодом страны.</summary>
         public static string GetPhoneWithCountryCode(string phone, string cultureKey)
         {
-            var digits = phone?.Replace("+", string.Empty) ?? string.Empty;
+            var digits = WithoutPlus(phone);
             var code = GetCodeCountry(cultureKey);
             return digits.StartsWith(code) ? digits : code + digits;
         }
@@ -47,7 +47,7 @@ namespace Plugin.SailPlay.App.Helpers
         /// <summary>Ключ культуры по коду страны в номере (самый длинный совпавший код).</summary>
         public static string GetCultureKeyFromPhone(string phone)
         {
-            var digits = phone?.Replace("+", string.Empty) ?? string.Empty;
+            var digits = WithoutPlus(phone);
             return Codes.Where(item => digits.StartsWith(item.Value))
                 .OrderByDescending(item => item.Value.Length)
                 .Select(item => item.Key)
@@ -57,8 +57,10 @@ namespace Plugin.SailPlay.App.Helpers
         /// <summary>Номер со скрытыми цифрами: +7916XXXXX67.</summary>
         public static string MaskedPhone(string phone)
         {
-            var digits = phone?.Replace("+", string.Empty) ?? string.Empty;
+            var digits = WithoutPlus(phone);
             return digits.Length < 9 ? digits : $"+{digits.Substring(0, digits.Length - 7)}XXXXX{digits.Substring(digits.Length - 2)}";
         }
+
+        private static string WithoutPlus(string phone) => phone?.Replace("+", string.Empty) ?? string.Empty;
     }
 }
