@@ -76,6 +76,7 @@ namespace Plugin.SailPlay.Example
 
             _pipeLines = File.Exists(PipeFile) ? File.ReadAllLines(PipeFile).Length : 0;
             var plugin = new SailPlayPlugin();
+            PrintMenu();
             Print();
 
             var input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
@@ -150,7 +151,10 @@ namespace Plugin.SailPlay.Example
                 case "order-button":
                     Console.WriteLine("  pressed: " + _host.PressOrderEditScreenButton(argument, _order));
                     break;
-                case "culture": _host.ChangeCulture(new CultureInfo(argument)); break;
+                case "culture":
+                    _host.ChangeCulture(new CultureInfo(argument));
+                    PrintMenu();
+                    break;
                 case "wait": Thread.Sleep(int.Parse(argument)); break;
                 case "points":
                     var user = sailPlay.User(argument);
@@ -159,6 +163,8 @@ namespace Plugin.SailPlay.Example
                 default: throw new ArgumentException("unknown event: " + command[0]);
             }
         }
+
+        private static void PrintMenu() => Console.WriteLine("  menu: " + string.Join(", ", _host.PluginsMenuButtons));
 
         private static void Print()
         {

@@ -64,7 +64,7 @@ namespace Plugin.SailPlay.Tests
             var order = fixture.OpenOrder(fixture.Latte);
 
             Record.Exception(() => BarcodeScannedHelper.OnBarcodeScanned(
-                "s_p:{\"promocode\":\"SPRING\",\"guest_info\":{\"phone\":\"79991112233\",\"yandex_payment_token\":\"p.on-token-1\"}}\n",
+                "s-p:{\"promocode\":\"SPRING\",\"guest_info\":{\"phone\":\"79991112233\",\"yandex_payment_token\":\"p.on-token-1\"}}\n",
                 order, fixture.Host, fixture.Host.ViewManager));
 
             var checkin = order.GetCheckinData();
@@ -103,23 +103,17 @@ namespace Plugin.SailPlay.Tests
         [Fact]
         public void PluginMenuButtons_AreRebuiltInTheNewLanguage_AndFollowTheMtsFlags()
         {
-            var culture = Thread.CurrentThread.CurrentUICulture;
-            try
+            using var fixture = new PluginFixture(f =>
             {
-                Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
-                using var fixture = new PluginFixture(f => f.Config.EnabledMtsPremium = true);
-                Assert.Equal(new[] { "SailPlay configuration", "SailPlay plug-in configuration", "MTS Premium configuration" },
-                    fixture.Host.PluginsMenuButtons);
+                f.Host.Settings.UICulture = new CultureInfo("ru-RU");
+                f.Config.EnabledMtsPremium = true;
+            });
+            Assert.Equal(new[] { "Настройка SailPlay", "Настройка плагина SailPlay", "Настройка МТС Premium" }, fixture.Host.PluginsMenuButtons);
 
-                Thread.CurrentThread.CurrentUICulture = new CultureInfo("ru-RU");
-                fixture.Host.ChangeCulture(new CultureInfo("ru-RU"));
+            fixture.Host.ChangeCulture(new CultureInfo("en-US"));
 
-                Assert.Equal(new[] { "Настройка SailPlay", "Настройка плагина SailPlay", "Настройка МТС Premium" }, fixture.Host.PluginsMenuButtons);
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentUICulture = culture;
-            }
+            Assert.Equal(new[] { "SailPlay configuration", "SailPlay plug-in configuration", "MTS Premium configuration" },
+                fixture.Host.PluginsMenuButtons);
         }
 
         private static Order Scan(PluginFixture fixture, string barcode, bool applied)

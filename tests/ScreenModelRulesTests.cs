@@ -19,7 +19,7 @@ namespace Plugin.SailPlay.Tests
         [InlineData("", "+")]
         [InlineData("79991112233", "+7 999 XXX XX 33")]
         [InlineData("375291234567", "+375 29 XXX XX 67")]
-        [InlineData("4412345", "+4 412 XXX XX   ")]
+        [InlineData("2812345", "+2 812 XXX XX   ")]
         public void PhonePresenter_MasksTheMiddleDigitsAfterTheCountryCode(string typed, string shown)
         {
             Assert.Equal(shown, new PhonePresenter().Convert(typed));

@@ -29,6 +29,7 @@ namespace Plugin.SailPlay.Tests
             Assert.False(new CashbackBarcodeValidator().Validate(guid + "&CB1").IsValid);
             Assert.False(new CashbackBarcodeValidator().Validate("not-a-guid&CB1@").IsValid);
             Assert.True(new PhoneValidator().Validate("+375291234567").IsValid);
+            Assert.True(new PhoneValidator().Validate("+998901234567").IsValid);
             Assert.False(new PhoneValidator().Validate("09991112233").IsValid);
             Assert.False(new PhoneValidator().Validate("7999111223").IsValid);
             Assert.True(new CardNumberValidator().Validate("1234567890").IsValid);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -23,7 +22,7 @@ namespace Plugin.SailPlay.App.Helpers
 
         /// <summary>Ключ словаря для языка интерфейса iikoFront.</summary>
         public static string GetUICultureKey()
-            => CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ru" ? "ru-RU" : DefaultCultureKey;
+            => PluginContext.Operations.GetHostTerminalSettings().UICulture.TwoLetterISOLanguageName == "ru" ? "ru-RU" : DefaultCultureKey;
 
         /// <summary>Страна из конфигурации плагина (для телефонных кодов), иначе язык интерфейса.</summary>
         public static string GetConfigCultureKey()

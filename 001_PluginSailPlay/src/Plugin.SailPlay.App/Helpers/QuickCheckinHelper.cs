@@ -10,16 +10,17 @@ using static Plugin.SailPlay.App.Helpers.BarcodeScannedHelper;
 namespace Plugin.SailPlay.App.Helpers
 {
     /// <summary>
-    /// Код быстрого чекина «s_p:{json}» (или набранный в русской раскладке «ы_зЖ...»)
+    /// Код быстрого чекина «s_p:{json}» или «s-p:{json}» (или набранный в русской раскладке «ы_зЖ...»)
     /// </summary>
     public static class QuickCheckinHelper
     {
         private const string Prefix = "s_p:";
+        private const string RussianLayoutPrefix = "ы_зЖ";
 
         public static QuickCheckin ConvertFromBarcode(string barcode)
         {
             barcode = barcode.Replace("\n", "");
-            if (!barcode.StartsWith(Prefix))
+            if (barcode.StartsWith(RussianLayoutPrefix))
                 barcode = KeyboardLayoutConverter.ConvertRuToEn(barcode);
 
             return JsonConvert.DeserializeObject<QuickCheckin>(barcode.Substring(Prefix.Length));
