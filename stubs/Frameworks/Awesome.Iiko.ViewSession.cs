@@ -1,6 +1,6 @@
 // Stand-in for the maker's Awesome.Iiko.ViewSession (shows a plug-in window and waits for it to close), written from this project's callers.
+// It runs the plug-in's WPF Application on its own STA thread until disposed; one plug-in window at a time.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
@@ -14,55 +14,73 @@ namespace Awesome.Iiko.ViewSession
         void Close();
     }
 
-    public class ViewSession : IViewSession
+    public class ViewSession : IViewSession, IDisposable
     {
-        readonly Stack<Window> _views = new Stack<Window>();
         Dispatcher _dispatcher;
+        Window _view;
+        DispatcherFrame _session;
 
-        public Window CurrentView
+        public ViewSession()
         {
-            get { lock (_views) return _views.Count > 0 ? _views.Peek() : null; }
+            using (var started = new ManualResetEventSlim())
+            {
+                var thread = new Thread(() =>
+                {
+                    var application = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+                    _dispatcher = application.Dispatcher;
+                    started.Set();
+                    application.Run();
+                }) { IsBackground = true, Name = nameof(ViewSession) };
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                started.Wait();
+            }
         }
 
-        public void ShowView(Func<Window> generator) => UiDispatcher().Invoke(() =>
+        public Window CurrentView => _view;
+
+        /// <summary>Shows the window; while a session is open it replaces the open window, else it returns when the session ends.</summary>
+        public void ShowView(Func<Window> generator) => _dispatcher.Invoke(() =>
         {
-            var window = generator();
-            lock (_views) _views.Push(window);
+            if (_session != null)
+            {
+                Replace(generator());
+                return;
+            }
+            _session = new DispatcherFrame();
             try
             {
-                window.ShowDialog();
+                Replace(generator());
+                Dispatcher.PushFrame(_session);
             }
             finally
             {
-                lock (_views) _views.Pop();
+                _session = null;
+                _view = null;
             }
         });
 
-        public void Close()
-        {
-            var window = CurrentView;
-            window?.Dispatcher.Invoke(window.Close);
-        }
+        /// <summary>Ends the session: closes the open window.</summary>
+        public void Close() => _dispatcher.Invoke(() => _view?.Close());
 
-        Dispatcher UiDispatcher()
+        public void Dispose() => _dispatcher.Invoke(() =>
         {
-            lock (_views)
+            _view?.Close();
+            Application.Current.Shutdown();
+        });
+
+        void Replace(Window window)
+        {
+            var previous = _view;
+            _view = window;
+            window.Topmost = true;
+            window.Closed += (sender, args) =>
             {
-                if (_dispatcher != null) return _dispatcher;
-                using (var started = new ManualResetEventSlim())
-                {
-                    var thread = new Thread(() =>
-                    {
-                        _dispatcher = Dispatcher.CurrentDispatcher;
-                        started.Set();
-                        Dispatcher.Run();
-                    }) { IsBackground = true, Name = nameof(ViewSession) };
-                    thread.SetApartmentState(ApartmentState.STA);
-                    thread.Start();
-                    started.Wait();
-                }
-                return _dispatcher;
-            }
+                if (_view == window && _session != null) _session.Continue = false;
+            };
+            window.Show();
+            window.Activate();
+            previous?.Close();
         }
     }
 }

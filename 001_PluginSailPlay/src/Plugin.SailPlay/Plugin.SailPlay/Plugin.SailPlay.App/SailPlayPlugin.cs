@@ -22,6 +22,7 @@ namespace Plugin.SailPlay
             Log.Logger = new LoggerConfiguration().MinimumLevel.Debug().WriteTo.Sink(new IikoLogSink()).CreateLogger();
 
             PluginContext.Initialize(ReleaseType);
+            StartViewSession();
             Main.Run(_subscriptions, ProjectName, ReleaseType, GetType().Assembly.GetName().Version.ToString());
             _subscriptions.Push(PluginContext.BravanexClientService);
         }
@@ -33,6 +34,21 @@ namespace Plugin.SailPlay
             while (_subscriptions.Count > 0)
             {
                 _subscriptions.Pop()?.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// WPF-приложение плагина в его STA-потоке: в нём показываются окна и уведомления плагина
+        /// </summary>
+        private void StartViewSession()
+        {
+            try
+            {
+                _subscriptions.Push(PluginContext.ViewSession as IDisposable);
+            }
+            catch (Exception e)
+            {
+                Log.Warning(e, "WPF is not available, the plug-in's windows can't be shown");
             }
         }
 

@@ -1,3 +1,4 @@
+using Plugin.SailPlay.App.Helpers;
 using Plugin.SailPlay.App.Validators;
 using Plugin.SailPlay.App.Wpf.Base;
 using Plugin.SailPlay.App.Wpf.Models;
@@ -43,6 +44,22 @@ namespace Plugin.SailPlay.App.Wpf.ViewModels
             new RelayCommand(_ =>
             {
                 Model?.GoToBackPopUp();
+            });
+
+        public RelayCommand ShowPhoneKeyboardCommand =>
+            new RelayCommand(_ =>
+            {
+                Phone = KeyboardHelper.ShowKeyboard(Model.ViewManager, Window,
+                    CultureHelper.GetCultureString("string_enter_phone_number_title"), Phone, 12);
+                GoToUserInfoCommand.RaiseCanExecuteChanged();
+            });
+
+        public RelayCommand ShowCardNumberKeyboardCommand =>
+            new RelayCommand(_ =>
+            {
+                CardNumber = KeyboardHelper.ShowKeyboard(Model.ViewManager, Window,
+                    CultureHelper.GetCultureString("string_enter_card_number_title"), CardNumber, 10);
+                GoToUserInfoCommand.RaiseCanExecuteChanged();
             });
 
         public RelayCommand GoToUserInfoCommand =>
