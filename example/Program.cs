@@ -7,6 +7,7 @@ using System.Threading;
 using Clients.LocalChanel;
 using Clients.SailPlay.InMemory;
 using Clients.SailPlay.Models;
+using Oem.Client;
 using Plugin.SailPlay;
 using Plugin.SailPlay.App.Extensions;
 using Plugin.SailPlay.App.Helpers.Config;
@@ -55,6 +56,8 @@ namespace Plugin.SailPlay.Example
             var action = sailPlay.AddAction(new SailPlayAction { Name = "Welcome", DiscountPercent = 10 });
             sailPlay.AddPromocode("WELCOME", action.Id);
             sailPlay.AddUser(cashier.Code);
+            OemPartner.AddClient("OEM-1001", true);
+            OemPartner.AddClient("OEM-2002", false, "The partner has blocked this card");
 
             using var yandexPay = new YandexPayServer(YPayKey);
             yandexPay.Start();

@@ -3,6 +3,9 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Clients.SailPlay.InMemory;
+using Ninject;
+using Oem.Client;
+using Oem.Core.Interfaces;
 using Plugin.SailPlay.App.Extensions;
 using Plugin.SailPlay.App.Extensions.Order.Mts;
 using Plugin.SailPlay.App.Extensions.Order.SailPlay;
@@ -24,6 +27,7 @@ namespace Plugin.SailPlay.Tests
             fixture.Host.AddItem(order, fixture.Cheesecake, comment: "no sugar");
             order.SetCheckinData(CheckinData.Parse(fixture.SailPlay.User(PluginFixture.GuestPhone).ToData()), fixture.Host);
             order.SetPointsData(100, fixture.Host);
+            PluginContext.Kernel.Get<ILoyaltyService>().TryAuthorizate(OemPartner.AddClient("OEM-1", true).Id, order, fixture.Host, out _);
 
             Record.Exception(() => fixture.Host.NavigateToPaymentScreen(order));
 

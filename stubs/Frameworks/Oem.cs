@@ -1,11 +1,13 @@
-// Stand-in for the maker's Oem.Core / Oem.Client (OEM loyalty partners; plain here: no partner is configured), written from this project's callers.
+// Stand-in for the maker's Oem.Core / Oem.Client (OEM loyalty partners) over an in-memory partner, written from this project's callers.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Ninject;
+using Oem.Client;
 using Oem.Client.Models;
 using Oem.Core.Interfaces;
+using Plugin.Sdk.Interfaces;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Organization;
@@ -28,6 +30,45 @@ namespace Oem.Client.Models
         public string Name { get; set; }
         public decimal Price { get; set; }
         public decimal Amount { get; set; }
+    }
+}
+
+namespace Oem.Client
+{
+    /// <summary>An OEM partner's client: the code it scans, its id, and whether the partner authorises it (else its refusal).</summary>
+    public class OemClient
+    {
+        public int Id { get; set; }
+        public string Code { get; set; }
+        public bool MayBeAuthorised { get; set; }
+        public string Refusal { get; set; }
+    }
+
+    /// <summary>The in-memory OEM loyalty partner: its clients and the orders pre-authorised with it.</summary>
+    public static class OemPartner
+    {
+        static readonly List<OemClient> Clients = new List<OemClient>();
+        static readonly Dictionary<Guid, PreAuthorizationBody> PreAuthorizations = new Dictionary<Guid, PreAuthorizationBody>();
+
+        public static OemClient AddClient(string code, bool mayBeAuthorised, string refusal = null)
+        {
+            lock (Clients)
+            {
+                var client = new OemClient { Id = Clients.Count + 1, Code = code, MayBeAuthorised = mayBeAuthorised, Refusal = refusal };
+                Clients.Add(client);
+                return client;
+            }
+        }
+
+        public static OemClient Find(Func<OemClient, bool> match)
+        {
+            lock (Clients) return Clients.FirstOrDefault(match);
+        }
+
+        public static void PreAuthorize(PreAuthorizationBody body)
+        {
+            lock (PreAuthorizations) PreAuthorizations[body.OrderId] = body;
+        }
     }
 }
 
@@ -55,28 +96,48 @@ namespace Oem.Core.Services
 {
     public class LoyaltyService : ILoyaltyService, IDisposable
     {
-        const string NoPartner = "No OEM loyalty partner is configured";
+        const string ClientKey = "OemClientId";
         readonly Func<PreAuthorizationBody, PreAuthorizationBody> _changeItems;
+        readonly IViewService _viewService;
+        readonly IExternalDataService _externalData;
         bool _stopped;
 
-        public LoyaltyService(Func<PreAuthorizationBody, PreAuthorizationBody> changeItems)
+        public LoyaltyService(Func<PreAuthorizationBody, PreAuthorizationBody> changeItems, IViewService viewService, IExternalDataService externalData)
         {
             _changeItems = changeItems;
+            _viewService = viewService;
+            _externalData = externalData;
         }
 
-        public bool OnIikoBarcodeScanned((string barcode, IOrder order, IOperationService operationService, IViewManager viewManager) args) => false;
+        /// <summary>A partner client's code is authorised on the order (a refusal is shown); other codes are left to the plug-in.</summary>
+        public bool OnIikoBarcodeScanned((string barcode, IOrder order, IOperationService operationService, IViewManager viewManager) args)
+        {
+            var clientId = GetOemClientIdFromScan(args.barcode);
+            if (clientId == null) return false;
+            if (!TryAuthorizate(clientId.Value, args.order, args.operationService, out var errorDescription))
+                _viewService.ShowCheckInErrorDialog(errorDescription, args.operationService, args.order, args.viewManager);
+            return true;
+        }
 
-        public int? GetOemClientIdFromScan(string scan) => null;
+        public int? GetOemClientIdFromScan(string scan) => OemPartner.Find(client => client.Code == scan?.Trim())?.Id;
 
         public bool TryAuthorizate(int oemClientId, IOrder order, IOperationService operationService, out string errorDescription)
         {
-            errorDescription = NoPartner;
-            return false;
+            var client = OemPartner.Find(c => c.Id == oemClientId);
+            errorDescription = client == null ? "Unknown OEM client" : client.Refusal;
+            if (client == null || !client.MayBeAuthorised) return false;
+
+            _externalData.SetOrderExternalData(ClientKey, client.Id.ToString(CultureInfo.InvariantCulture), order);
+            Log.Information("OEM client {ClientId} authorised on order {OrderId}", client.Id, order.Id);
+            return true;
         }
 
+        /// <summary>Pre-authorises the order of an authorised client with the partner.</summary>
         public void NavigatingOnPaymentScreenAction((IOrder order, IPointOfSale pointOfSale, IOperationService operationService, IViewManager viewManager, INavigatingToPaymentScreenOperationContext context) args)
         {
             if (_stopped) return;
+            var clientId = _externalData.TryGetOrderExternalData(ClientKey, args.order);
+            if (clientId == null) return;
             var body = _changeItems(new PreAuthorizationBody
             {
                 OrderId = args.order.Id,
@@ -89,7 +150,8 @@ namespace Oem.Core.Services
                     Amount = item.Amount,
                 }).ToList(),
             });
-            Log.Information("OEM pre-authorization of order {OrderId}: {@Body}; not sent: " + NoPartner, body.OrderId, body);
+            OemPartner.PreAuthorize(body);
+            Log.Information("OEM pre-authorization of order {OrderId} for client {ClientId}: {@Body}", body.OrderId, clientId, body);
         }
 
         public void Dispose()
