@@ -113,12 +113,10 @@ namespace Plugin.SailPlay.Example
                 case "open":
                     _order = _host.CreateOrder(cashier);
                     _host.OpenOrderEditScreen(_order);
-                    _host.Changed(_order, Resto.Front.Api.Data.Common.EntityEventType.Created);
                     break;
                 case "add":
                     var parts = argument.Split(' ');
                     _host.AddItem(_order, _host.Products.Single(p => p.Number == parts[0]), parts.Length > 1 ? decimal.Parse(parts[1], CultureInfo.InvariantCulture) : 1);
-                    _host.Changed(_order);
                     break;
                 case "scan":
                     Console.WriteLine("  handled: " + _host.ScanBarcode(argument, _order));
@@ -141,7 +139,6 @@ namespace Plugin.SailPlay.Example
                     var client = _host.AddClient("Delivery guest", null, argument);
                     _order = _host.CreateDeliveryOrder("EVO", client);
                     _host.AddItem(_order, _host.Products[0]);
-                    _host.Changed(_order, Resto.Front.Api.Data.Common.EntityEventType.Created);
                     break;
                 case "cafe-open": _host.OpenCafeSession(); break;
                 case "cafe-close": _host.CloseCafeSession(); break;

@@ -85,7 +85,11 @@ namespace Plugin.SailPlay.Tests
                 Assert.True(fixture.Host.Pay(order, fixture.Cash, 125));
 
                 var orderNum = $"{order.Number} / {order.Id}";
-                PluginFixture.WaitUntil(() => fixture.SailPlay.FindPurchase(orderNum) != null && CertificateClient.Notifications.Any(n => n.Promocode == $"{gift}&CB123@"));
+                PluginFixture.WaitUntil(() =>
+                {
+                    lock (CertificateClient.Tokens)
+                        return fixture.SailPlay.FindPurchase(orderNum) != null && CertificateClient.Notifications.Any(n => n.Promocode == $"{gift}&CB123@");
+                });
                 var purchase = fixture.SailPlay.FindPurchase(orderNum);
                 Assert.Equal(225m, purchase.Price);
                 Assert.Equal(100, purchase.DebitedPoints);

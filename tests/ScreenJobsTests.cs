@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Threading;
 using Clients.SailPlay.InMemory;
 using Ninject;
 using Oem.Client;

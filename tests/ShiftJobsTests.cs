@@ -181,6 +181,7 @@ namespace Plugin.SailPlay.Tests
         }
 
         [Fact]
+        // The two tags there before are not this department's: it gets its own.
         public void DepartmentSync_CreatesMissingAttributesCategoriesAndTags_AndLeavesExistingOnes()
         {
             string terminalName = null, version = null;
@@ -194,14 +195,14 @@ namespace Plugin.SailPlay.Tests
                 f.SailPlay.AddTag(f.SailPlay.AddTagCategory(version).Id, "0.9");
             });
             var department = fixture.SailPlay.Departments.Single();
-            PluginFixture.WaitUntil(() => department.TagIds.Count == 5);
+            PluginFixture.WaitUntil(() => department.TagIds.Count == 6);
 
             Assert.Equal(new[] { "Ready_to_YA.PAY", "employee_with_openshift", "payment_bin", "payment_type" },
                 fixture.SailPlay.PurchaseAttributes.OrderBy(a => a, StringComparer.Ordinal).ToArray());
             var id = fixture.Host.Terminal.Id;
             var expected = new Dictionary<string, string[]>
             {
-                [terminalName] = new[] { "Terminal" },
+                [terminalName] = new[] { "Terminal", "Terminal" },
                 [version] = new[] { "0.9", fixture.Host.ApplicationVersion },
                 ["Адрес терминала - " + id] = new[] { "1 Main Street" },
                 ["Наименование ресторана для терминала - " + id] = new[] { "Restaurant" },
@@ -218,8 +219,8 @@ namespace Plugin.SailPlay.Tests
 
             Assert.Equal(4, fixture.SailPlay.PurchaseAttributes.Count);
             Assert.Equal(6, fixture.SailPlay.Categories.Count);
-            Assert.Equal(7, fixture.SailPlay.Categories.Sum(c => c.Tags.Count));
-            Assert.Equal(5, department.TagIds.Count);
+            Assert.Equal(8, fixture.SailPlay.Categories.Sum(c => c.Tags.Count));
+            Assert.Equal(6, department.TagIds.Count);
         }
 
         private static int Count(PluginFixture fixture, string text, string more = "")

@@ -89,7 +89,7 @@ namespace Plugin.SailPlay.Tests
             Assert.Equal(Status.SUCCESS, status.Data.Operations.Single().Status);
             Assert.Equal(200, refund.StatusCode);
             Assert.Equal(20m, server.Orders["ord-" + id].Refunded);
-            Assert.Equal(PaymentStatus.REFUNDED, afterRefund.Data.Order.PaymentStatus);
+            Assert.Equal(PaymentStatus.PARTIALLY_REFUNDED, afterRefund.Data.Order.PaymentStatus);
             Assert.Equal(new[] { Operations.PAYMENT, Operations.REFUND }, afterRefund.Data.Operations.Select(o => o.OperationType).ToArray());
 
             var refused = await Client(server, "wrong-key").Pay(Guid.NewGuid(), 10m, "s.on-token");

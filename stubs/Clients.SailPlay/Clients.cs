@@ -185,7 +185,7 @@ namespace Clients.SailPlay.Clients
         public RestResponse<CalcResponceContent> Calc(Dictionary<CalcParam, object> param) => Call((s, d) => Calc(s, param));
 
         // Accrues AccrualPercent of the paid sum (after discounts and spent points) plus the actions' bonus points, and spends
-        // up to MaxPointsPayment points of the user's balance.
+        // up to MaxPointsPayment points, as far as the calc allows; a promocode is used when its action applied.
         public RestResponse<PurchaseResponceContent> CreatePurchase(Dictionary<CreatePurchaseParam, object> param, KeyValuePair<UserIdParam, object> user) => Call((s, d) =>
         {
             var order = ToText(Value(param, CreatePurchaseParam.ExtOrderId));
@@ -198,16 +198,17 @@ namespace Clients.SailPlay.Clients
                 return Fail<PurchaseResponceContent>("Purchase with this order number already exists");
             var calc = s.Calc(u, ToCart(Value(param, CreatePurchaseParam.Cart)), ToStrings(Value(param, CreatePurchaseParam.PromocodeActivationsArray)));
             var total = calc.Content.Cart.Positions.Sum(p => p.NewPrice);
-            var spent = u == null ? 0 : Math.Max(0, Math.Min(ToInt(Value(param, CreatePurchaseParam.MaxPointsPayment)), Math.Min(u.Points, (int)Math.Floor(total))));
+            var spent = Math.Max(0, Math.Min(ToInt(Value(param, CreatePurchaseParam.MaxPointsPayment)), s.MaxPointsPayment(u, total)));
+            var codes = calc.Codes.Where(c => calc.Applied.Any(a => a.Id == c.ActionId)).ToList();
             var purchase = new Purchase
             {
                 Id = s.NextId(), UserId = u?.Id, Phone = u?.Phone, OrderNum = order, DepartmentId = d.Id, CompletedAt = DateTimeOffset.Now,
                 Price = total, DebitedPoints = spent, PointsDelta = u == null ? 0 : s.Accrual(total - spent) + calc.Bonus,
                 DeliveryType = ToInt(Value(param, CreatePurchaseParam.DeliveryType)), Positions = calc.Content.Cart.Positions,
-                Promocodes = calc.Codes.Select(c => c.Code).ToList(), Actions = calc.Applied, Attributes = Value(param, CreatePurchaseParam.Attributes) as PurchaseAttributes
+                Promocodes = codes.Select(c => c.Code).ToList(), Actions = calc.Applied, Attributes = Value(param, CreatePurchaseParam.Attributes) as PurchaseAttributes
             };
             s.Purchases.Add(purchase);
-            calc.Codes.ForEach(c => c.Uses++);
+            codes.ForEach(c => c.Uses++);
             if (u != null)
             {
                 u.Points += purchase.PointsDelta - spent;
@@ -285,9 +286,10 @@ namespace Clients.SailPlay.Clients
     {
         public DepartmentClient(Func<SailPlayConfig> config, ILogger logger) : base(config, logger) { }
 
+        // All categories, each with the calling department's own tags.
         public RestResponse<DepartmentTagsCategoryResponceContent> GetDepartmentTagsCategory() => Call((s, d) => Ok(new DepartmentTagsCategoryResponceContent
         {
-            Categories = s.Categories.Select(c => new DepartmentsCategory { Id = c.Id, Name = c.Name, Tags = c.Tags.Select(t => new DepartmentTag { Id = t.Id, Name = t.Name }).ToList() }).ToList()
+            Categories = s.Categories.Select(c => new DepartmentsCategory { Id = c.Id, Name = c.Name, Tags = c.Tags.Where(t => d.TagIds.Contains(t.Id)).Select(t => new DepartmentTag { Id = t.Id, Name = t.Name }).ToList() }).ToList()
         }));
 
         public RestResponse<CreatedResponceContent> CreateTagsCategory(string name) => Call((s, d) =>

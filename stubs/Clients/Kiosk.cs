@@ -1,8 +1,10 @@
-// Stand-in for the maker's Clients.Kiosk (kiosk pairing-code API client), written from this project's callers; codes kept in memory.
+// Stand-in for the maker's Clients.Kiosk (kiosk pairing-code API client), written from this project's callers; codes kept in memory,
+// issued for store departments the in-memory SailPlay knows.
 using System.Collections.Generic;
 using System.Net;
 using Clients.Kiosk.Interfaces;
 using Clients.Kiosk.Models;
+using Clients.SailPlay.InMemory;
 using RestSharp;
 
 namespace Clients.Kiosk.Models
@@ -30,7 +32,7 @@ namespace Clients.Kiosk.Clients
 
         public RestResponse<KioskCode> CreateCode(string storeDepartmentId, string storeDepartmentKey)
         {
-            if (string.IsNullOrWhiteSpace(storeDepartmentId) || string.IsNullOrWhiteSpace(storeDepartmentKey))
+            if (!SailPlayServer.KnowsDepartment(storeDepartmentId, storeDepartmentKey))
                 return Rest.Reply<KioskCode>(HttpStatusCode.BadRequest);
             lock (Codes)
             {

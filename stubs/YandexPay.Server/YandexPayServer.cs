@@ -34,7 +34,8 @@ namespace YandexPay.Server
     }
 
     // An order is PENDING when created and CAPTURED at its first status read, unless its payment token is declined:
-    // then it stays PENDING with reason NOT_ENOUGH_FUNDS and a failed PAYMENT operation. A refund makes it REFUNDED.
+    // then it stays PENDING with reason NOT_ENOUGH_FUNDS and a failed PAYMENT operation. A refund of the rest makes it
+    // REFUNDED, a smaller one PARTIALLY_REFUNDED.
     public class YandexPayServer : IDisposable
     {
         private readonly string _apiKey;
@@ -176,14 +177,14 @@ namespace YandexPay.Server
         {
             if (!Orders.TryGetValue(id, out var order))
                 return Fail(404, $"ORDER_NOT_FOUND: {id}");
-            if (order.PaymentStatus != "CAPTURED" && order.PaymentStatus != "REFUNDED")
+            if (order.PaymentStatus != "CAPTURED" && order.PaymentStatus != "PARTIALLY_REFUNDED")
                 return Fail(400, $"ORDER_NOT_CAPTURED: order is {order.PaymentStatus}");
             if (!decimal.TryParse((string)json?["refundAmount"], NumberStyles.Number, CultureInfo.InvariantCulture, out var amount)
                 || amount <= 0 || amount > order.Amount - order.Refunded)
                 return Fail(400, $"INVALID_AMOUNT: {Money(order.Amount - order.Refunded)} can be refunded");
             var operation = new ServerOperation { OperationType = "REFUND", Status = "SUCCESS", Amount = amount, ExternalOperationId = (string)json["externalOperationId"] };
             order.Refunded += amount;
-            order.PaymentStatus = "REFUNDED";
+            order.PaymentStatus = order.Refunded == order.Amount ? "REFUNDED" : "PARTIALLY_REFUNDED";
             order.Operations.Add(operation);
             return Ok(new { operation = new { operationType = operation.OperationType, status = operation.Status, amount = Money(amount), externalOperationId = operation.ExternalOperationId } });
         }

@@ -43,9 +43,9 @@ namespace Clients.SailPlay.InMemory
     {
         public string Name, AddedBy;
         public DateTimeOffset AddedAt = DateTimeOffset.Now;
-        public bool ByCampaign;
+        public bool ByChain, ByCampaign;
 
-        public TagEvent ToEvent() => new TagEvent { Kind = "flag", Name = Name, ActionDate = AddedAt, IsChainsEvent = true, IsCampaignsEvent = ByCampaign };
+        public TagEvent ToEvent() => new TagEvent { Kind = "flag", Name = Name, ActionDate = AddedAt, IsChainsEvent = ByChain, IsCampaignsEvent = ByCampaign };
     }
 
     // A marketing action and its rule. Active when Status == 2. Applies when the cart sum reaches MinCartSum, the cart holds Sku
@@ -104,6 +104,12 @@ namespace Clients.SailPlay.InMemory
             lock (All) return All.TryGetValue(Key(server), out var s) ? s : null;
         }
 
+        // Whether a server knows the store department with that key.
+        public static bool KnowsDepartment(string id, string key)
+        {
+            lock (All) return All.Values.Any(s => { lock (s) return s.Departments.Any(d => d.Id == id && d.Key == key); });
+        }
+
         public static void Reset()
         {
             lock (All) All.Clear();
@@ -118,7 +124,6 @@ namespace Clients.SailPlay.InMemory
         public List<SailPlayAction> Actions { get; } = new List<SailPlayAction>();
         public List<SailPlayPromocode> Promocodes { get; } = new List<SailPlayPromocode>();
         public List<TagCategory> Categories { get; } = new List<TagCategory>();
-        public Dictionary<string, string> Products { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public List<string> PurchaseAttributes { get; } = new List<string>();
         public List<Purchase> Purchases { get; } = new List<Purchase>();
         public Dictionary<string, string> SmsCodes { get; } = new Dictionary<string, string>();
@@ -229,6 +234,9 @@ namespace Clients.SailPlay.InMemory
         public bool CanApply(SailPlayPromocode c, SailPlayUser user) =>
             c.Active && c.Uses < c.MaxUses && (c.Phone == null || c.Phone == user?.Phone) && Actions.Any(a => a.Id == c.ActionId && a.Status == 2);
 
+        // Points the user may pay with: up to MaxPointsPaymentPercent of the sum, no more than the balance.
+        public int MaxPointsPayment(SailPlayUser user, decimal sum) => user == null ? 0 : Math.Max(0, Math.Min(user.Points, (int)Math.Floor(sum * MaxPointsPaymentPercent / 100)));
+
         public int Accrual(decimal sum) => (int)Math.Floor(Math.Max(sum, 0) * AccrualPercent / 100);
 
         // What the user has left of each per-user limit of the action (null: no such limit), from the user's purchases.
@@ -246,7 +254,7 @@ namespace Clients.SailPlay.InMemory
                 bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
                 var positions = cart.OrderBy(p => p.Key).Select(p => new CalcPosition
                 {
-                    Product = new Product { Id = p.Key, Sku = p.Value.Sku, Name = p.Value.Sku != null && Products.TryGetValue(p.Value.Sku, out var n) ? n : null, Quantity = p.Value.Quantity },
+                    Product = new Product { Id = p.Key, Sku = p.Value.Sku, Name = p.Value.Name, Quantity = p.Value.Quantity },
                     Price = p.Value.Price, NewPrice = p.Value.Price
                 }).ToList();
                 var codes = Promocodes.Where(c => promocodes.Any(x => Same(x, c.Code)) && CanApply(c, user)).ToList();
@@ -298,7 +306,7 @@ namespace Clients.SailPlay.InMemory
                     {
                         Positions = verbose ? positions : null,
                         TotalPoints = user == null ? 0 : Accrual(total) + bonus,
-                        TotalDiscountPointsMaxForUser = user == null ? 0 : Math.Max(0, Math.Min(user.Points, (int)Math.Floor(total * MaxPointsPaymentPercent / 100))),
+                        TotalDiscountPointsMaxForUser = MaxPointsPayment(user, total),
                         TextBlocks = actions.Select(a => new CalcTextBlock { Value = a.Name }).ToList()
                     },
                     MarketingActionsApplied = actions.Select(a => a.ToModel()).ToList(),

@@ -216,19 +216,21 @@ namespace Resto.Front.Api.InMemory
 
         public bool ScanBarcode(string barcode, Order order) => Notifications.OrderEditBarcodeScanned.Raise((barcode, order, this, ViewManager));
 
+        // A failed pay leaves the order as it was: the item it added is deleted.
         public bool Pay(Order order, PaymentType type, decimal sum)
         {
+            var processor = type == null ? null : ProcessorOf(type);
+            PaymentItem added = null;
             try
             {
-                var processor = type == null ? null : ProcessorOf(type);
                 processor?.CollectData(order.Id, type.Id, CurrentUser, _printer, ViewManager, new PaymentDataContext(null));
                 if (order.PaidSum + sum < order.ResultSum)
                     throw new PaymentActionFailedException($"Not enough to pay order {order.Number}: {order.PaidSum + sum} of {order.ResultSum}");
                 if (type != null)
                 {
-                    var item = new PaymentItem { Type = type, Sum = sum, IsExternal = processor != null, IsProcessed = processor == null };
-                    lock (order) order.PaymentList.Add(item);
-                    processor?.OnPaymentAdded(order, item, CurrentUser, this, _printer, ViewManager, new PaymentDataContext(null));
+                    added = new PaymentItem { Type = type, Sum = sum, IsExternal = processor != null, IsProcessed = processor == null };
+                    lock (order) order.PaymentList.Add(added);
+                    processor?.OnPaymentAdded(order, added, CurrentUser, this, _printer, ViewManager, new PaymentDataContext(null));
                 }
                 PaymentItem[] payments;
                 lock (order) payments = order.PaymentList.Where(p => !p.IsProcessed).ToArray();
@@ -241,6 +243,11 @@ namespace Resto.Front.Api.InMemory
             }
             catch (Exception e)
             {
+                if (added != null)
+                {
+                    processor?.OnPaymentDeleting(order, added, CurrentUser, this, _printer, ViewManager, new PaymentDataContext(added.CustomData));
+                    lock (order) order.PaymentList.Remove(added);
+                }
                 ViewManager.ShowErrorPopup(e.Message);
                 return false;
             }
