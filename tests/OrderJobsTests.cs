@@ -72,7 +72,7 @@ namespace Plugin.SailPlay.Tests
             lock (PremiumClient.Tokens)
             {
                 PremiumClient.Tokens.Add("premium-token");
-                PremiumClient.Locations["location-1"] = new LocationData { Id = "location-1" };
+                PremiumClient.Locations["location-1"] = new LocationData();
                 CertificateClient.Tokens.Add("cashback-token");
             }
             try

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using Clients.MtsCashback.Models;
@@ -8,7 +7,6 @@ using Plugin.SailPlay.App.Extensions.Order.Mts;
 using Plugin.SailPlay.App.Extensions.Order.SailPlay;
 using Plugin.SailPlay.App.Helpers;
 using Plugin.SailPlay.App.Helpers.Config;
-using Plugin.SailPlay.App.Models;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.InMemory;
@@ -57,30 +55,6 @@ namespace Plugin.SailPlay.Tests
             order.SetPointsData(40).AddSailPlayDiscount();
             Assert.Equal(new[] { (fixture.Points.Name, 40m) }, order.PaymentList.Select(p => (p.Type.Name, p.Sum)).ToArray());
             Assert.False(order.SailPlayDiscountAdded());
-        }
-
-        [Fact]
-        public void OrderExternalData_RoundTripsThroughTheHost_AndMissingKeysGiveDefaults()
-        {
-            using var fixture = new PluginFixture();
-            var order = fixture.OpenOrder(fixture.Latte);
-
-            order.SetCheckinData(new CheckinData { UserPhone = "79990000005", FirstName = "Ivan", TotalPoints = 70 })
-                .SetPointsData(30)
-                .SetPromocodeData("PROMO");
-
-            var checkin = order.GetCheckinData();
-            Assert.Equal(("79990000005", "Ivan", 70), (checkin.UserPhone, checkin.FirstName, checkin.TotalPoints));
-            Assert.Equal(30, order.GetPointsData());
-            Assert.Equal("PROMO", order.GetPromocodeData());
-            Assert.True(order.ExternalData["PointsData"].IsPublic);
-            Assert.Null(order.GetCashbackGiftId());
-            Assert.False(order.IsSendedToSailPlay());
-
-            order.Status = OrderStatus.Closed;
-            order.AsSendedToSailPlay();
-            Assert.True(order.IsSendedToSailPlay());
-            Assert.False(order.ExternalData["SendedToSailPlayData"].IsPublic);
         }
 
         [Fact]

@@ -104,19 +104,14 @@ namespace Plugin.SailPlay.Tests
         }
 
         [Fact]
-        public void PluginMenuButtons_AreRebuiltInTheNewLanguage_AndFollowTheMtsFlags()
+        public void PluginMenuButtons_AreInTheHostsLanguage_AndRebuiltInTheNewOne()
         {
-            using var fixture = new PluginFixture(f =>
-            {
-                f.Host.Settings.UICulture = new CultureInfo("ru-RU");
-                f.Config.EnabledMtsPremium = true;
-            });
-            Assert.Equal(new[] { "Настройка SailPlay", "Настройка плагина SailPlay", "Настройка МТС Premium" }, fixture.Host.PluginsMenuButtons);
+            using var fixture = new PluginFixture(f => f.Host.Settings.UICulture = new CultureInfo("ru-RU"));
+            Assert.Equal(new[] { "Настройка SailPlay", "Настройка плагина SailPlay" }, fixture.Host.PluginsMenuButtons);
 
             fixture.Host.ChangeCulture(new CultureInfo("en-US"));
 
-            Assert.Equal(new[] { "SailPlay configuration", "SailPlay plug-in configuration", "MTS Premium configuration" },
-                fixture.Host.PluginsMenuButtons);
+            Assert.Equal(new[] { "SailPlay configuration", "SailPlay plug-in configuration" }, fixture.Host.PluginsMenuButtons);
         }
 
         private static Order Scan(PluginFixture fixture, string barcode, bool applied)

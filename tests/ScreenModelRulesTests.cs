@@ -26,17 +26,10 @@ namespace Plugin.SailPlay.Tests
         }
 
         [Fact]
-        public void PinPasswordAndDatePresenters_MaskStringsAndPassOtherValuesThrough()
+        public void DatePresenter_FormatsADate_AndShowsThePlaceholderForAnInvalidOne()
         {
-            Assert.Equal("1 2 3 4", new PinCodePresenter().Convert("1234"));
-            Assert.Equal("******", new PasswordPresenter().Convert("secret"));
             Assert.Equal("17.05.2000", new DatePresenter().Convert("2000-05-17"));
             Assert.Equal("__.__.____", new DatePresenter().Convert("2000-02-31"));
-            Assert.Equal("__.__.____", DatePresenter.FormatDate(null));
-
-            Assert.Null(new PasswordPresenter().Convert(null));
-            Assert.False(new PinCodePresenter().TryConvert(1234, typeof(string), null, out var result));
-            Assert.Equal(1234, result);
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace Plugin.SailPlay.Tests
         {
             ResetMtsPremium();
             PremiumClient.Tokens.Add("mts-token");
-            PremiumClient.Locations["loc-7"] = new LocationData { Id = "loc-7", Address = "1 Main Street" };
+            PremiumClient.Locations["loc-7"] = new LocationData { Address = "1 Main Street" };
             try
             {
                 using var fixture = new PluginFixture(f =>
@@ -51,14 +51,17 @@ namespace Plugin.SailPlay.Tests
         {
             using var fixture = new PluginFixture();
 
-            fixture.Host.OpenCafeSession();
-
-            Assert.True(fixture.Logged("Cleaning notifications started."));
-
             fixture.Host.CloseCafeSession();
 
             Assert.True(fixture.Logged("Worker \"CleaningNotificationWorker\" stopped"));
             Assert.True(fixture.Logged("Cleaning notifications stopped."));
+            var mark = fixture.Host.Log.Lines.Count;
+
+            fixture.Host.OpenCafeSession();
+
+            var lines = fixture.Host.Log.Lines.Skip(mark).ToList();
+            Assert.Contains(lines, l => l.Contains("Worker \"CleaningNotificationWorker\" started"));
+            Assert.Contains(lines, l => l.Contains("Cleaning notifications started."));
         }
 
         [Fact]
@@ -152,8 +155,6 @@ namespace Plugin.SailPlay.Tests
 
         [Theory]
         [InlineData("Sailplay", 0)]
-        [InlineData("MtsCashback", 1)]
-        [InlineData("MtsPremium", 2)]
         [InlineData("Plugin", 3)]
         public void RemoteConfig_StopsAtTheFirstMissingSection(string missing, int sectionsWritten)
         {

@@ -83,7 +83,7 @@ namespace Clients.SailPlay.Clients
                 t.Points += f.Points;
                 t.History.AddRange(f.History);
                 t.Tags.AddRange(f.Tags.Where(x => !t.HasTag(x.Name)));
-                s.Purchases.Where(p => p.UserId == f.Id).ToList().ForEach(p => (p.UserId, p.Phone) = (t.Id, t.Phone));
+                s.Purchases.Where(p => p.UserId == f.Id).ToList().ForEach(p => p.UserId = t.Id);
                 s.Users.Remove(f);
             }
             return Ok(t.ToData());
@@ -202,9 +202,8 @@ namespace Clients.SailPlay.Clients
             var codes = calc.Codes.Where(c => calc.Applied.Any(a => a.Id == c.ActionId)).ToList();
             var purchase = new Purchase
             {
-                Id = s.NextId(), UserId = u?.Id, Phone = u?.Phone, OrderNum = order, DepartmentId = d.Id, CompletedAt = DateTimeOffset.Now,
+                UserId = u?.Id, OrderNum = order, CompletedAt = DateTimeOffset.Now,
                 Price = total, DebitedPoints = spent, PointsDelta = u == null ? 0 : s.Accrual(total - spent) + calc.Bonus,
-                DeliveryType = ToInt(Value(param, CreatePurchaseParam.DeliveryType)), Positions = calc.Content.Cart.Positions,
                 Promocodes = codes.Select(c => c.Code).ToList(), Actions = calc.Applied, Attributes = Value(param, CreatePurchaseParam.Attributes) as PurchaseAttributes
             };
             s.Purchases.Add(purchase);
@@ -214,7 +213,7 @@ namespace Clients.SailPlay.Clients
                 u.Points += purchase.PointsDelta - spent;
                 u.History.Add(new HistoryRow { ActionDate = purchase.CompletedAt, Action = "purchase", Name = order, OrderNum = order, Price = total, PointsDelta = purchase.PointsDelta, DebitedPointsDelta = spent });
             }
-            return Ok(new PurchaseResponceContent { Purchase = purchase });
+            return Ok(new PurchaseResponceContent());
         });
 
         // Marks the purchase deleted, gives back the spent points, takes back the accrued ones and the promocode uses.
@@ -231,7 +230,7 @@ namespace Clients.SailPlay.Clients
                 u.Points += p.DebitedPoints - p.PointsDelta;
                 u.History.Add(new HistoryRow { ActionDate = DateTimeOffset.Now, Action = "purchase_return", Name = extOrderId, OrderNum = extOrderId, PointsDelta = p.DebitedPoints - p.PointsDelta });
             }
-            return Ok(new DeletedPurchaseResponceContent { Purchase = p });
+            return Ok(new DeletedPurchaseResponceContent());
         });
 
         public RestResponse<PurchaseAttributesResponceContent> GetPurchaseAttribute() => Call((s, d) => Ok(new PurchaseAttributesResponceContent

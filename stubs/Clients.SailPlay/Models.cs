@@ -181,18 +181,13 @@ namespace Clients.SailPlay.Models.Responses.GetPurchase
 {
     public class Purchase
     {
-        public int Id { get; set; }
         public int? UserId { get; set; }
         public string OrderNum { get; set; }
-        public string Phone { get; set; }
-        public string DepartmentId { get; set; }
         public DateTimeOffset CompletedAt { get; set; }
         public decimal Price { get; set; }
         public int PointsDelta { get; set; }
         public int DebitedPoints { get; set; }
         public bool Deleted { get; set; }
-        public int DeliveryType { get; set; }
-        public List<CalcPosition> Positions { get; set; }
         public List<string> Promocodes { get; set; }
         public List<AppliedAction> Actions { get; set; }
         public PurchaseAttributes Attributes { get; set; }

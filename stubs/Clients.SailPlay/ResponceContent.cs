@@ -22,10 +22,7 @@ namespace Clients.SailPlay.ResponceContent
         public List<MarketingAction> PossibleMarketingActions { get; set; }
     }
 
-    public class PurchaseResponceContent : BaseResponceContent
-    {
-        public Purchase Purchase { get; set; }
-    }
+    public class PurchaseResponceContent : BaseResponceContent { }
 
     public class DeletedPurchaseResponceContent : PurchaseResponceContent { }
 

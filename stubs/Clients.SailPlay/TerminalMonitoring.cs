@@ -1,6 +1,6 @@
 // Stand-in for the maker's TerminalMonitoring.Sdk (request monitoring of the terminal), written from this project's callers.
-using System.Collections.Generic;
 using RestSharp;
+using Serilog;
 
 namespace TerminalMonitoring.Sdk.Interfaces
 {
@@ -12,19 +12,10 @@ namespace TerminalMonitoring.Sdk.Interfaces
 
 namespace TerminalMonitoring.Sdk.Services
 {
-    // Keeps "request status-code" lines of the requests reported to it.
+    // Logs the requests reported to it with their status codes.
     public sealed class RequestItemProcessingService : Interfaces.IRequestItemProcessingService
     {
-        readonly List<string> _items = new List<string>();
-
-        public IReadOnlyList<string> Items
-        {
-            get { lock (_items) return _items.ToArray(); }
-        }
-
         public void Process(string request, RestResponse response)
-        {
-            lock (_items) _items.Add($"{request} {(int)response.StatusCode}");
-        }
+            => Log.Information("Monitored request {Request}: {StatusCode}", request, (int)response.StatusCode);
     }
 }

@@ -41,7 +41,6 @@ namespace Clients.MtsPremium.Models
 
     public class LocationData
     {
-        public string Id { get; set; }
         public string Address { get; set; }
     }
 
@@ -52,8 +51,6 @@ namespace Clients.MtsPremium.Models
         public Guid ClientId { get; set; }
         public string LocationId { get; set; }
         public Guid OrderId { get; set; }
-        public DateTime Time { get; set; }
-        public Preference[] Preferences { get; set; }
     }
 }
 
@@ -98,7 +95,7 @@ namespace Clients.MtsPremium.Clients
                 if (code == HttpStatusCode.OK && HistoryItems.Any(i => i.OrderId == orderId))
                     code = HttpStatusCode.Conflict;
                 if (code == HttpStatusCode.OK)
-                    HistoryItems.Add(new HistoryItem { ClientId = clientId, LocationId = locationId, OrderId = orderId, Time = time, Preferences = preferences });
+                    HistoryItems.Add(new HistoryItem { ClientId = clientId, LocationId = locationId, OrderId = orderId });
                 _logger?.Information("MTS Premium history item for order {OrderId}: {StatusCode}", orderId, code);
                 return Rest.Reply<object>(code);
             }

@@ -160,11 +160,6 @@ namespace Clients.SailPlay.InMemory
             }
         }
 
-        public void AddUserTag(string phone, string tag, bool byCampaign = true)
-        {
-            lock (this) User(phone).Tags.Add(new SailPlayTag { Name = tag, ByCampaign = byCampaign });
-        }
-
         public SailPlayAction AddAction(SailPlayAction action)
         {
             lock (this)

@@ -66,7 +66,6 @@ namespace Resto.Front.Api.InMemory
         public bool IsActive { get; set; } = true;
         public bool InStopList { get; set; }
         public IProductScale Scale { get; set; }
-        public ProductGroup Group { get; set; }
         public List<GroupModifier> GroupModifiers { get; } = new List<GroupModifier>();
     }
 
@@ -117,9 +116,8 @@ namespace Resto.Front.Api.InMemory
         public IProduct Product { get; set; }
         public decimal Amount { get; set; } = 1;
         public decimal Price { get; set; }
-        public decimal DiscountSum { get; set; }
         public decimal Cost => Price * Amount;
-        public decimal ResultSum => Cost - DiscountSum;
+        public decimal ResultSum => Cost;
         public bool Deleted { get; set; }
         public OrderItemStatus Status { get; set; }
         public string CommentText { get; set; }

@@ -53,7 +53,6 @@ namespace Resto.Front.Api.InMemory
         public TerminalsGroup TerminalsGroup { get; } = new TerminalsGroup { Name = "Terminals group" };
         public HostTerminalSettings Settings { get; } = new HostTerminalSettings { UICulture = CultureInfo.CurrentUICulture };
         public string ApplicationVersion { get; set; } = typeof(InMemoryHost).Assembly.GetName().Version.ToString();
-        public List<Role> Roles { get; } = new List<Role>();
         public List<User> Users { get; } = new List<User>();
         public List<PaymentType> PaymentTypes { get; } = new List<PaymentType>();
         public List<ProductGroup> ProductGroups { get; } = new List<ProductGroup>();
@@ -74,7 +73,6 @@ namespace Resto.Front.Api.InMemory
         {
             var role = new Role { Name = name };
             role.Permissions.AddRange(permissions);
-            Roles.Add(role);
             return role;
         }
 
@@ -94,26 +92,11 @@ namespace Resto.Front.Api.InMemory
             return type;
         }
 
-        public ProductGroup AddProductGroup(string name)
+        public Product AddProduct(string name, string number, decimal price)
         {
-            var group = new ProductGroup { Name = name };
-            ProductGroups.Add(group);
-            return group;
-        }
-
-        public Product AddProduct(string name, string number, decimal price, ProductGroup group = null)
-        {
-            var product = new Product { Name = name, Number = number, Price = price, Group = group };
+            var product = new Product { Name = name, Number = number, Price = price };
             Products.Add(product);
             return product;
-        }
-
-        public GroupModifier AddGroupModifier(Product product, ProductGroup group, int minimumAmount, int maximumAmount, params Product[] modifiers)
-        {
-            var groupModifier = new GroupModifier { ProductGroup = group, MinimumAmount = minimumAmount, MaximumAmount = maximumAmount };
-            groupModifier.ItemList.AddRange(modifiers.Select(m => new GroupModifierItem { Product = m, MaximumAmount = maximumAmount }));
-            product.GroupModifiers.Add(groupModifier);
-            return groupModifier;
         }
 
         public Client AddClient(string name, string cardNumber, params string[] phones)
@@ -158,12 +141,6 @@ namespace Resto.Front.Api.InMemory
             lock (order) order.PaymentList.Add(item);
             Changed(order);
             return item;
-        }
-
-        public void SetExternalData(Order order, string key, string value, bool isPublic = true)
-        {
-            lock (order) order.ExternalData[key] = (value, isPublic);
-            Changed(order);
         }
 
         public void Changed(Order order, EntityEventType eventType = EntityEventType.Updated)

@@ -69,13 +69,11 @@ namespace Resto.Front.Api.InMemory
     public class InMemoryViewManager : IViewManager
     {
         readonly Queue<bool> _yesNo = new Queue<bool>();
-        readonly Queue<string> _keyboard = new Queue<string>();
         readonly Queue<User> _users = new Queue<User>();
         readonly List<(string Kind, string Title, string Text)> _popups = new List<(string, string, string)>();
 
         public IReadOnlyList<(string Kind, string Title, string Text)> Popups { get { lock (_popups) return _popups.ToArray(); } }
         public void QueueYesNo(bool answer) { lock (_popups) _yesNo.Enqueue(answer); }
-        public void QueueKeyboard(string text) { lock (_popups) _keyboard.Enqueue(text); }
         public void QueueUser(User user) { lock (_popups) _users.Enqueue(user); }
 
         T Show<T>(string kind, string title, string text, Queue<T> answers)
@@ -91,11 +89,9 @@ namespace Resto.Front.Api.InMemory
         public void ShowOkPopup(string title, string text) => Show<bool>("Ok", title, text, null);
         public void ShowErrorPopup(string text) => Show<bool>("Error", null, text, null);
 
+        // The keyboard is closed without text.
         public string ShowKeyboard(string title, string initialText, bool isMultiline, int maxLength, bool capitalize, bool isPassword)
-        {
-            var text = Show("Keyboard", title, initialText, _keyboard);
-            return text != null && text.Length > maxLength ? text.Substring(0, maxLength) : text;
-        }
+            => Show<string>("Keyboard", title, initialText, null);
 
         public IUser ShowCheckPermissionPopup(string permissionCode, bool alwaysAsk, string message = null)
         {

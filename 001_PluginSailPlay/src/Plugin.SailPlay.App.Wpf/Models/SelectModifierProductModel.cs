@@ -152,8 +152,9 @@ namespace Plugin.SailPlay.App.Wpf.Models {
         /// <param name="modifierId">Modifier id</param>
         public void RemoveModifier(object modifierId) {
             _ = Guid.TryParse(modifierId.ToString(), out Guid id);
-            if (ModifiersItems.FirstOrDefault(q => q.Id == id)?.Count > 0)
-            ModifiersItems.FirstOrDefault(q => q.Id == id).Count--;
+            if (ModifiersItems.FirstOrDefault(q => q.Id == id)?.Count > 0) {
+                ModifiersItems.FirstOrDefault(q => q.Id == id).Count--;
+            }
             SelectedModifiers = ModifiersItems.Sum(s => s.Count);
             ModifiersItems = new ObservableCollection<SelectedModifierItem>(ModifiersItems);
         }

@@ -9,8 +9,6 @@ namespace Plugin.SailPlay.App.Interfaces
     /// </summary>
     public interface IBravanexClientService : IDisposable
     {
-        ISubject<RxOrderEvent> SendOrder { get; set; }
-        void StartClient();
-        void SendMessage(BravanexOrderHandler message);
+        ISubject<RxOrderEvent> SendOrder { get; }
     }
 }

@@ -1,5 +1,3 @@
-using YandexPay.Sdk.Models;
-
 namespace Plugin.SailPlay.App.Interfaces
 {
     /// <summary>
@@ -7,16 +5,10 @@ namespace Plugin.SailPlay.App.Interfaces
     /// </summary>
     public interface IPluginConfig
     {
-        string PinCode { get; }
-        string SailPlayServer { get; }
-        string StoreDepartmentId { get; }
-        string StoreDepartmentKey { get; }
         string Country { get; }
-        string UpdateServer { get; }
         bool EnabledBonusWriteOff { get; }
         bool EnabledChequeProcessor { get; }
         bool EnabledMtsPremium { get; }
         bool EnabledMtsCashback { get; }
-        YPayConfiguration YPayConfiguration { get; }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using Plugin.SailPlay.App.Interfaces;
 using YandexPay.Sdk.Models;
 
@@ -7,7 +6,6 @@ namespace Plugin.SailPlay.App.Models
     /// <summary>
     /// Настройки плагина (sail_play_plugin_config.xml)
     /// </summary>
-    [Serializable]
     public class PluginConfig : IPluginConfig
     {
         public static PluginConfig Default => new PluginConfig
@@ -31,6 +29,6 @@ namespace Plugin.SailPlay.App.Models
         public bool EnabledChequeProcessor { get; set; }
         public bool EnabledMtsPremium { get; set; }
         public bool EnabledMtsCashback { get; set; }
-        public YPayConfiguration YPayConfiguration { get; set; } = new YPayConfiguration();
+        public YPayConfiguration YPayConfiguration { get; set; }
     }
 }

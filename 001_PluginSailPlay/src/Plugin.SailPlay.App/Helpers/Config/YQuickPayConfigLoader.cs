@@ -16,7 +16,7 @@ namespace Plugin.SailPlay.App.Helpers.Config
     {
         public static string FileName = "y_quick_pay_config.xml";
 
-        protected override string BaseConfigFileName => "base.y_quick_pay_config.xml";
+        protected override string BaseConfigFileName => "base.sail_play_config.xml";
         
         protected override string ConfigFileName => FileName;
 

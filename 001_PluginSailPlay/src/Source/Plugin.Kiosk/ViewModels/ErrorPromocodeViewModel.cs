@@ -8,14 +8,7 @@ namespace Plugin.SailPlay.App.Wpf.ViewModels
         #region Properties
         public ErrorPromocodeModel Model => base.Model as ErrorPromocodeModel;
 
-        public string ErrorMessage
-        {
-            get => Model?.ErrorMessage;
-            set
-            {
-                Model.ErrorMessage = value;
-            }
-        }
+        public string ErrorMessage => Model?.ErrorMessage;
         #endregion Properties
 
         #region Commands

@@ -1,6 +1,5 @@
 using Plugin.SailPlay.App.Wpf.Base;
 using Plugin.SailPlay.App.Wpf.Models;
-using System.Windows;
 using Plugin.SailPlay.App.Helpers;
 using Plugin.SailPlay.App.Validators;
 
@@ -10,54 +9,15 @@ namespace Plugin.SailPlay.App.Wpf.ViewModels
     {
         #region Properties
         public GuestRegistrationModel Model => base.Model as GuestRegistrationModel;
-        public int NumberSecondsBeforeSending
-        {
-            get
-            {
-                var result = Model?.NumberSecondsBeforeSending;
+        public int NumberSecondsBeforeSending => Model?.NumberSecondsBeforeSending ?? 0;
 
-                return result.HasValue ? result.Value : 0;
-            }
-            set
-            {
-                Model.NumberSecondsBeforeSending = value;
-            }
-        }
+        public string Phone => PhoneHelper.GetPhoneWithoutCountryCode(Model?.Phone, CultureHelper.GetConfigCultureKey());
 
-        public string Phone 
-        {
-            get => PhoneHelper.GetPhoneWithoutCountryCode(Model?.Phone, CultureHelper.GetConfigCultureKey());
-            set
-            {
-                Model.Phone = PhoneHelper.GetCodeCountry(CultureKey) + value;
-            }
-        }
+        public string Code => Model?.Code;
 
-        public string Code
-        {
-            get => Model?.Code;
-            set
-            {
-                Model.Code = value;
-            }
-        }
-        public string CardNumber
-        {
-            get => Model?.CardNumber;
-            set
-            {
-                Model.CardNumber = value;
-            }
-        }
+        public string CardNumber => Model?.CardNumber;
 
-        public string ResendButtonText
-        {
-            get => Model?.ResendButtonText;
-            set
-            {
-                Model.ResendButtonText = value;
-            }
-        }
+        public string ResendButtonText => Model?.ResendButtonText;
 
         #endregion Properties
 

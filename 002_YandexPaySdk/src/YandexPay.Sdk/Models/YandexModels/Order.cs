@@ -1,4 +1,3 @@
-// YandexPay.Sdk's own request body for POST /api/merchant/v1/orders/quickpay/cpqr (missing from the source), written from YPayClient's call.
 using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;

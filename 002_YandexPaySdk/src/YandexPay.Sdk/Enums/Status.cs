@@ -1,0 +1,4 @@
+namespace YandexPay.Sdk.Enums
+{
+    public enum Status { PENDING, SUCCESS, FAIL }
+}

@@ -1,0 +1,4 @@
+namespace YandexPay.Sdk.Models
+{
+    public class RefundResponse { }
+}

@@ -1,0 +1,8 @@
+namespace YandexPay.Sdk.Services
+{
+    public interface IYPayViewService
+    {
+        void ShowPaymentConfirmView();
+        string ShowScanRequestHandlingView();
+    }
+}
