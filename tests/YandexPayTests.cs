@@ -86,6 +86,7 @@ namespace Plugin.SailPlay.Tests
         [InlineData("p.on-abc123", "p.on-abc123")]
         [InlineData("s.on-xyz", "s.on-xyz")]
         [InlineData("s_p:{\"promocode\":\"WELCOME\",\"guest_info\":{\"phone\":\"79991112233\",\"yandex_payment_token\":\"p.on-from-checkin\"}}", "p.on-from-checkin")]
+        [InlineData("s-p:{\"guest_info\":{\"phone\":\"79991112233\",\"yandex_payment_token\":\"p.qr-1\"}}", "p.qr-1")]
         [InlineData("1234567890", "")]
         public void TransformerProcessor_PicksTheTransformerByPrefix(string code, string token)
         {

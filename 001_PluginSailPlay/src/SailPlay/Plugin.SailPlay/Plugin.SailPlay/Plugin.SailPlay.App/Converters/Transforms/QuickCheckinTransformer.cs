@@ -18,7 +18,7 @@ public class QuickCheckinTransformer : IStringTransformer
     {
         var text = input switch 
         {
-            var t when t is not null && t.StartsWith("s_p:") => t,
+            var t when t is not null && (t.StartsWith("s_p:") || t.StartsWith("s-p:")) => t,
             var t when t is not null && t.StartsWith("ы_зЖ") => KeyboardLayoutConverter.ConvertRuToEn(t),
             _ => throw new ArgumentOutOfRangeException(nameof(input), input, null)
         };
