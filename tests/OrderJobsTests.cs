@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using Clients.LocalChanel;
@@ -11,11 +13,13 @@ using Clients.MtsPremium.Models;
 using Clients.SailPlay.InMemory;
 using Newtonsoft.Json;
 using Ninject;
+using Plugin.SailPlay.App.Extensions.Order.Bravanex;
 using Plugin.SailPlay.App.Extensions.Order.Mts;
 using Plugin.SailPlay.App.Extensions.Order.SailPlay;
 using Plugin.SailPlay.App.Helpers;
 using Plugin.SailPlay.App.Helpers.Config;
 using BravanexOrderHandler = Plugin.SailPlay.App.Models.Bravanex.BravanexOrderHandler;
+using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.InMemory;
 using Xunit;
@@ -45,12 +49,17 @@ namespace Plugin.SailPlay.Tests
         {
             using var fixture = new PluginFixture();
             var order = OrderAtPaymentScreen(fixture, points: 100);
+            fixture.Host.AddProduct("Mocha", "M-1", 300);
+            fixture.Host.AddProduct("Mocha large", "m-1", 350);
+            // dish names come from a process-wide cache of the catalogue: this host's catalogue is read afresh
+            typeof(ProductHelpers).GetField("ProductNumberToGuid", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Dictionary<string, Guid>());
 
             var markup = fixture.Host.RunChequeTaskProcessors(order).Single().AfterCheque.Single().Markup;
 
             var pairs = markup.Elements("pair").Select(p => ((string)p.Attribute("left"), (string)p.Attribute("right"))).ToList();
             Assert.Contains((CultureHelper.GetCultureString("string_written_off_bonuses"), "-100"), pairs);
             Assert.Contains((CultureHelper.GetCultureString("string_stock_discount"), "-25.00"), pairs);
+            Assert.Contains((" Latte", "-25.00"), pairs);
             Assert.Contains((CultureHelper.GetCultureString("string_total_discount"), "-125.00"), pairs);
             Assert.Contains((CultureHelper.GetCultureString("string_bonuses_before_surgery"), "500"), pairs);
             Assert.Contains((CultureHelper.GetCultureString("string_accumulated_bonuses"), "11"), pairs);
@@ -81,7 +90,9 @@ namespace Plugin.SailPlay.Tests
                 Assert.True(BarcodeScannedHelper.OnBarcodeScanned($"{gift}&CB123@", order, fixture.Host, fixture.Host.ViewManager));
                 order.SetPremiumClientId(clientId);
                 order = OrderAtPaymentScreen(fixture, points: 100, order: order);
+                var other = fixture.OpenOrder(fixture.Cheesecake);
 
+                Assert.True(fixture.Host.Pay(other, fixture.Cash, 300));
                 Assert.True(fixture.Host.Pay(order, fixture.Cash, 125));
 
                 var orderNum = $"{order.Number} / {order.Id}";
@@ -90,6 +101,7 @@ namespace Plugin.SailPlay.Tests
                     lock (CertificateClient.Tokens)
                         return fixture.SailPlay.FindPurchase(orderNum) != null && CertificateClient.Notifications.Any(n => n.Promocode == $"{gift}&CB123@");
                 });
+                PluginFixture.WaitUntil(() => fixture.SailPlay.FindPurchase($"{other.Number} / {other.Id}") != null);
                 var purchase = fixture.SailPlay.FindPurchase(orderNum);
                 Assert.Equal(225m, purchase.Price);
                 Assert.Equal(100, purchase.DebitedPoints);
@@ -160,18 +172,29 @@ namespace Plugin.SailPlay.Tests
             Assert.Equal("26", message.Bonuses.BonusBalance);
             Assert.Equal(new[] { ("1001", 250m, 225m), ("1003", 300m, 300m) },
                 message.Items.Select(i => (i.Sku, i.OriginalPrice, i.DiscountedPrice)).ToArray());
+
+            // A compound item sends its component's own modifiers and the common ones.
+            IOrderModifierItem Modifier(string name, string number) => new OrderModifierItem { Product = fixture.Host.AddProduct(name, number, 30) };
+            var compound = new CompoundItem { Product = fixture.Cheesecake, Modifiers = new[] { Modifier("Jam", "2001") }, CommonModifiers = new[] { Modifier("Cream", "2002") } };
+            var compoundOrder = new CompoundOrder { Compounds = new[] { compound } };
+            fixture.Host.Orders.Add(compoundOrder);
+            var half = Assert.Single(compoundOrder.GetOrderForBravanex().Order.Items);
+            Assert.Equal(new[] { "2001", "2002" }, half.Modifiers.Select(m => m.Sku).ToArray());
         }
 
         [Fact]
         public void NewDeliveryOrderOfASailPlayGuest_GetsTheGuestsFirstNameInItsLastCookingItemComment()
         {
             using var fixture = new PluginFixture();
+            fixture.SailPlay.AddUser("79995556677").FirstName = "Boris";
             var client = fixture.Host.AddClient("Client", null, "+" + PluginFixture.GuestPhone);
             var delivery = fixture.Host.CreateDeliveryOrder("Site", client);
             var first = fixture.Host.AddItem(delivery, fixture.Latte);
             var last = fixture.Host.AddItem(delivery, fixture.Cheesecake, comment: "no sugar");
+            var otherDelivery = fixture.Host.CreateDeliveryOrder("Site", fixture.Host.AddClient("Boris", null, "+79995556677"));
+            var otherItem = fixture.Host.AddItem(otherDelivery, fixture.Latte);
 
-            PluginFixture.WaitUntil(() => last.CommentText == "no sugar Anna");
+            PluginFixture.WaitUntil(() => last.CommentText == "no sugar Anna" && otherItem.CommentText == "Boris");
             Assert.Null(first.CommentText);
 
             fixture.Host.Changed(delivery);
@@ -190,6 +213,29 @@ namespace Plugin.SailPlay.Tests
             Assert.Equal(25m, order.PaymentList.Where(p => p.Type == fixture.Discount).Sum(p => p.Sum));
             Assert.Equal(points, order.PaymentList.Where(p => p.Type == fixture.Points).Sum(p => p.Sum));
             return order;
+        }
+
+        // An order whose items are compound items (iikoFront's pizza halves), each with its one component.
+        sealed class CompoundOrder : Order, IOrder
+        {
+            public IOrderRootItem[] Compounds { get; set; }
+            IReadOnlyList<IOrderRootItem> IOrder.Items => Compounds;
+        }
+
+        sealed class CompoundItem : IOrderCompoundItem, IOrderCompoundItemComponent
+        {
+            public Guid Id { get; } = Guid.NewGuid();
+            public bool Deleted => false;
+            public OrderItemStatus Status => OrderItemStatus.Added;
+            public IOrderItemComment Comment => null;
+            public decimal Amount => 1;
+            public IOrderCompoundItemComponent PrimaryComponent => this;
+            public IOrderCompoundItemComponent SecondaryComponent => null;
+            public IReadOnlyList<IOrderModifierItem> CommonModifiers { get; set; }
+            public IProduct Product { get; set; }
+            public decimal Cost => 150;
+            public decimal ResultSum => 150;
+            public IReadOnlyList<IOrderModifierItem> Modifiers { get; set; }
         }
     }
 }

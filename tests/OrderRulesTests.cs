@@ -147,6 +147,12 @@ namespace Plugin.SailPlay.Tests
                 loader.Save(new MtsCashbackConfig { Server = "http://saved", AuthorizationToken = "saved-token" });
                 Assert.Contains("saved-token", File.ReadAllText(live));
                 Assert.Equal(("http://saved", "saved-token"), Pair(loader.Load()));
+
+                // MTS Premium tokens by terminal come from the configs folder, not from the plug-in's assembly.
+                File.WriteAllText(Path.Combine(fixture.Configs, "mts_authorization.json"),
+                    $"[{{\"terminal_id\":\"{fixture.Host.Terminal.Id}\",\"location_id\":\"location-7\",\"authorization_token\":\"terminal-token\"}}]");
+                var mts = new MtsConfigLoader().Load(false);
+                Assert.Equal(("location-7", "terminal-token"), (mts.LocationId, mts.AuthorizationToken));
             }
             finally
             {

@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Clients.SailPlay.InMemory;
 using Ninject;
 using Oem.Client;
@@ -8,6 +10,7 @@ using Oem.Core.Interfaces;
 using Plugin.SailPlay.App.Extensions;
 using Plugin.SailPlay.App.Extensions.Order.Mts;
 using Plugin.SailPlay.App.Extensions.Order.SailPlay;
+using Plugin.SailPlay.App.Handlers;
 using Plugin.SailPlay.App.Helpers;
 using Plugin.SailPlay.App.Models;
 using Resto.Front.Api.InMemory;
@@ -24,6 +27,7 @@ namespace Plugin.SailPlay.Tests
             fixture.SailPlay.AddAction(new SailPlayAction { Name = "Latte -10%", Sku = "1001", DiscountPercent = 10 });
             var order = fixture.OpenOrder(fixture.Latte);
             fixture.Host.AddItem(order, fixture.Cheesecake, comment: "no sugar");
+            fixture.Host.AddItem(order, fixture.Latte, 2);
             order.SetCheckinData(CheckinData.Parse(fixture.SailPlay.User(PluginFixture.GuestPhone).ToData()), fixture.Host);
             order.SetPointsData(100, fixture.Host);
             PluginContext.Kernel.Get<ILoyaltyService>().TryAuthorizate(OemPartner.AddClient("OEM-1", true).Id, order, fixture.Host, out _);
@@ -31,22 +35,24 @@ namespace Plugin.SailPlay.Tests
             Record.Exception(() => fixture.Host.NavigateToPaymentScreen(order));
 
             Assert.Equal(100m, order.PaymentList.Single(p => p.Type == fixture.Points).Sum);
-            Assert.Equal(25m, order.PaymentList.Single(p => p.Type == fixture.Discount).Sum);
-            Assert.Equal(new[] { "Anna", "no sugar" }, order.ItemList.Select(i => i.CommentText).ToArray());
+            Assert.Equal(75m, order.PaymentList.Single(p => p.Type == fixture.Discount).Sum);
+            Assert.Equal(new[] { "Anna", "no sugar", "Anna" }, order.ItemList.Select(i => i.CommentText).ToArray());
             Assert.Contains($"\"waiterId\":\"{fixture.Cashier.Id}\"", fixture.Host.TryGetOrderExternalDataByKey(order, "ExternalData_json"));
             Assert.True(fixture.SailPlay.User(PluginFixture.GuestPhone).CustomVars.ContainsKey("check-in start"));
-            Assert.Contains(fixture.Host.Log.Lines, line => line.Contains("OEM pre-authorization") && line.Contains("Sum: 525")
+            Assert.Contains(fixture.Host.Log.Lines, line => line.Contains("OEM pre-authorization") && line.Contains("Sum: 975")
                 && line.Contains("ProductCode: \"1001\", Name: \"Latte\", Price: 225"));
             Assert.Empty(fixture.Host.ViewManager.Popups);
         }
 
-        // OnScreenChanged's lambda mentions the guest windows, so under Mono it never runs; this is the clearing it does (ClearOrder).
+        // OnScreenChanged's lambda mentions the guest windows, so under Mono it never runs; this is the clearing it does
+        // (ClearOrder, then RemoveCommentAboutGuestToPosition).
         [Fact]
-        public void OrderEditScreen_ClearingCode_RemovesOnlyTheSailPlayPayments()
+        public void OrderEditScreen_ClearingCode_RemovesOnlyTheSailPlayPaymentsAndGuestNameComments()
         {
             using var fixture = new PluginFixture();
             fixture.SailPlay.AddAction(new SailPlayAction { Name = "Latte -10%", Sku = "1001", DiscountPercent = 10 });
-            var order = fixture.OpenOrder(fixture.Latte, fixture.Cheesecake);
+            var order = fixture.OpenOrder(fixture.Latte);
+            fixture.Host.AddItem(order, fixture.Cheesecake, comment: "no sugar");
             order.SetCheckinData(CheckinData.Parse(fixture.SailPlay.User(PluginFixture.GuestPhone).ToData()), fixture.Host);
             order.SetPointsData(50, fixture.Host);
             Record.Exception(() => fixture.Host.NavigateToPaymentScreen(order));
@@ -56,6 +62,12 @@ namespace Plugin.SailPlay.Tests
             fixture.Host.CreateEditSession().ClearSailPlayPrefers(order).SubmitChanges(fixture.Host);
 
             Assert.Equal(new[] { (fixture.Cash, 100m) }, order.PaymentList.Select(p => ((PaymentType)p.Type, p.Sum)).ToArray());
+
+            Assert.Equal(new[] { "Anna", "no sugar" }, order.ItemList.Select(i => i.CommentText).ToArray());
+            var handler = typeof(NavigatingScreenEventsHandler);
+            handler.GetMethod("RemoveCommentAboutGuestToPosition", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(FormatterServices.GetUninitializedObject(handler), new object[] { order, fixture.Host });
+            Assert.Equal(new[] { null, "no sugar" }, order.ItemList.Select(i => i.CommentText).ToArray());
         }
 
         // The guest-info window it then opens can't be shown under Mono: the data is on the order before that.

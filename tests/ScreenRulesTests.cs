@@ -59,6 +59,7 @@ namespace Plugin.SailPlay.Tests
         {
             using var fixture = new PluginFixture();
             var order = fixture.OpenOrder(fixture.Latte);
+            order.MarketingActionCalc(fixture.Host);
             fixture.SailPlay.Offline = true;
             fixture.Host.ViewManager.QueueYesNo(true);
             fixture.Host.ViewManager.QueueYesNo(false);
@@ -121,7 +122,7 @@ namespace Plugin.SailPlay.Tests
         }
 
         [Fact]
-        public void GuestPointsHistory_RunsTheBalanceBackFromTheTotal_AndPrivilegesPickTheirOnlyLimit()
+        public void GuestPointsHistory_RunsTheBalanceBackFromTheTotal_PrivilegesPickTheirOnlyLimit_AndPersonalOffersAreFlagged()
         {
             using var fixture = new PluginFixture();
             var guest = fixture.SailPlay.User(PluginFixture.GuestPhone);
@@ -151,6 +152,13 @@ namespace Plugin.SailPlay.Tests
             Assert.Equal("Welcome", history[3].Description);
             Assert.Equal(new[] { ("A0", 3, S("string_pcs_checks")), ("A1", 150, ""), ("A2", 2, S("string_positions")) },
                 checkin.GetPrivilege().Select(p => (p.Description, p.Count, p.CountPrefix)).ToArray());
+
+            void Offer(string name, string key, string value) => fixture.SailPlay.AddAction(new SailPlayAction { Name = name }).Attributes[key] = value;
+            Offer("Coupon", "type", "coupon");
+            Offer("Personal", "Personal", "1");
+            Offer("Discount", "type", "discount");
+            fixture.SailPlay.Actions.Last().Attributes["label"] = "coupon";
+            Assert.Equal(new[] { "Coupon", "Personal" }, checkin.GetPersonalActions().Select(a => a.Description).ToArray());
         }
     }
 }

@@ -23,35 +23,41 @@ namespace Plugin.SailPlay.Tests
             }));
 
         [Fact]
-        public void PayByToken_PaysAtYandexPay_AndStornoRefundsIt()
+        public void YandexPayItem_PaysWhatIsLeftAtYandexPay_AndStornoRefundsIt()
         {
             using var server = new YandexPayServer(ApiKey);
             server.Start();
             using var fixture = StartWithYandexPay(server);
             var order = fixture.OpenOrder(fixture.Latte, fixture.Cheesecake);
+            fixture.Host.AddPayment(order, fixture.Cash, 100);
             PluginContext.YPayService.AddYToken(order, "p.on-token-1", fixture.Host);
 
-            Assert.True(fixture.Host.Pay(order, fixture.YandexPay, 550));
+            Assert.True(PluginContext.YPayService.AddYPaymentItem(order, fixture.Host, fixture.Host.ViewManager));
+            Assert.Equal(450m, Assert.Single(order.PaymentList, p => p.Type == fixture.YandexPay).Sum);
+            Assert.True(fixture.Host.Pay(order, null, 0));
 
             var paid = Assert.Single(server.Orders.Values);
             var yandexOrderId = fixture.Host.TryGetOrderExternalDataByKey(order, YPayService.YPayOrderIdKey);
             Assert.Equal("shop-" + yandexOrderId, paid.OrderId);
-            Assert.Equal(550m, paid.Amount);
+            Assert.Equal(450m, paid.Amount);
             Assert.Equal("p.on-token-1", paid.PaymentToken);
             Assert.Equal("CAPTURED", paid.PaymentStatus);
             Assert.Equal(OrderStatus.Closed, order.Status);
-            Assert.Equal(550m, Assert.Single(order.PaymentList, p => p.Type == fixture.YandexPay).Sum);
             Assert.True(string.IsNullOrEmpty(fixture.Host.TryGetOrderExternalDataByKey(order, YPayService.YPayDataKey)));
 
             Assert.True(fixture.Host.Storno(order));
 
             Assert.Equal("REFUNDED", paid.PaymentStatus);
-            Assert.Equal(550m, paid.Refunded);
+            Assert.Equal(450m, paid.Refunded);
             Assert.Equal("SUCCESS", paid.Operations.Single(o => o.OperationType == "REFUND").Status);
+
+            // a refund the server refuses shows its reason
+            Assert.False(fixture.Host.Storno(order));
+            Assert.Equal("Не удалось выполнить возврат для оплаты Yandex Pay\r\nORDER_NOT_CAPTURED: order is REFUNDED", fixture.Host.ViewManager.Popups.Last().Text);
         }
 
         [Fact]
-        public void PayByToken_DeclinedTokenIsRefusedWithThePaymentError()
+        public void PayByToken_DeclinedTokenIsRefusedWithItsReason()
         {
             using var server = new YandexPayServer(ApiKey);
             server.DeclinedTokens.Add("p.on-poor");
@@ -66,7 +72,7 @@ namespace Plugin.SailPlay.Tests
             Assert.NotEqual(OrderStatus.Closed, order.Status);
             var popup = Assert.Single(fixture.Host.ViewManager.Popups);
             Assert.Equal("Error", popup.Kind);
-            Assert.Equal("Ошибка при оплате Yandex Pay", popup.Text);
+            Assert.Equal("Недостаточно средств у покупателя\r\n(на выбраном методе оплаты в акаунте Yandex.Pay)", popup.Text);
         }
 
         [Fact]

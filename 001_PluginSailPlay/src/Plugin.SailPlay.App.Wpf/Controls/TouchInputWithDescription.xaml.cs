@@ -241,7 +241,7 @@ namespace Plugin.SailPlay.App.Wpf.Controls
 
         private void Input_Loaded(object sender, RoutedEventArgs e)
         {
-            TopParent = GetTopLevelParent(Parent);
+            TopParent = GetTopLevelParent(this);
         }
 
         private static void OnTextChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)

@@ -101,6 +101,7 @@ namespace Plugin.SailPlay.App.Wpf.Helpers
         {
             if ((e.SignalTime - _lastKeystroke) > _delay)
             {
+                lock (_disposable)
                 try
                 {
                     _processBarcodeTimer.Stop();
@@ -129,6 +130,7 @@ namespace Plugin.SailPlay.App.Wpf.Helpers
         {
             var port = (SerialPort) sender;
 
+            lock (_disposable)
             _barcode += port.ReadExisting()
                 .Replace("\0", "")
                 .Replace("\a", "")
@@ -149,6 +151,7 @@ namespace Plugin.SailPlay.App.Wpf.Helpers
         public void Dispose()
         {
             _disposable?.Dispose();
+            _processBarcodeTimer?.Dispose();
         }
     }
 }

@@ -11,14 +11,14 @@ namespace Plugin.SailPlay.App.Helpers
     {
         public PreAuthorizationBody ChangeItems(PreAuthorizationBody body)
         {
-            var positions = PluginContext.Operations.GetOrderById(body.OrderId).GetMarketingActionCalcData()?.Cart?.Positions;
+            var positions = PluginContext.Operations.GetOrderById(body.OrderId).GetMarketingActionCalcData()?.Cart?.Positions?.ToList();
             if (positions == null)
                 return body;
 
             foreach (var item in body.Items.Where(item => item.Amount != 0))
             {
-                var position = positions.FirstOrDefault(p => p.Product?.Sku == item.ProductCode);
-                if (position != null)
+                var position = positions.FirstOrDefault(p => p.Product?.Sku == item.ProductCode && p.Product.Quantity == item.Amount);
+                if (position != null && positions.Remove(position))
                     item.Price = position.NewPrice / item.Amount;
             }
 

@@ -365,10 +365,10 @@ namespace Plugin.SailPlay.App.Models
                     return marketingActionsResponceContent.MarketingActions.Where(item => item != null)
                                                           .Where(item => item.Status == 2)
                                                           .Where(item => !string.IsNullOrWhiteSpace(item.Name))
-                                                          .Where(item => (item.Attributes.Any(attribute => attribute.Key.Equals("type", StringComparison.OrdinalIgnoreCase)) &&
-                                                                          item.Attributes.Any(attribute => attribute.Value.Equals("coupon", StringComparison.OrdinalIgnoreCase))) ||
-                                                                         (item.Attributes.Any(attribute => attribute.Key.Equals("Personal", StringComparison.OrdinalIgnoreCase)) &&
-                                                                          item.Attributes.Any(attribute => attribute.Value.Equals("1", StringComparison.OrdinalIgnoreCase))))
+                                                          .Where(item => item.Attributes.Any(attribute => attribute.Key.Equals("type", StringComparison.OrdinalIgnoreCase) &&
+                                                                                             attribute.Value.Equals("coupon", StringComparison.OrdinalIgnoreCase)) ||
+                                                                         item.Attributes.Any(attribute => attribute.Key.Equals("Personal", StringComparison.OrdinalIgnoreCase) &&
+                                                                                             attribute.Value.Equals("1", StringComparison.OrdinalIgnoreCase)))
                                                           .Select(item => new MarketingAction
                                                             {
                                                                 Description = item?.Name?.Replace("\\n","\n") ?? CultureHelper.GetCultureString("string_no_description")
@@ -509,8 +509,9 @@ namespace Plugin.SailPlay.App.Models
                                 })
                                 .Where(item => item != null);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error(ex, "Failed to get dishes from guest attributes: {ErrorMessage}", ex.Message);
                 return Enumerable.Empty<Product>();
             }
         }

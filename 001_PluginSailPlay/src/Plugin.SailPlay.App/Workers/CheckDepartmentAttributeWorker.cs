@@ -22,7 +22,7 @@ namespace Plugin.SailPlay.App.Workers
         private const string TemplatePaymentTypeAttributeName = "payment_type";
         private const string TemplateReadyYandexQuickPayName = "Ready_to_YA.PAY";
         
-        private readonly Clients.SailPlay.Interfaces.IDepartmentClients _clients;
+        private Clients.SailPlay.Interfaces.IDepartmentClients _clients;
         private readonly Clients.SailPlay.Interfaces.IPurchaseClient _purchaseClient;
         private readonly Dictionary<string?, string?> _attributes;
         private readonly List<string> _purchaseAttributes;
@@ -62,7 +62,7 @@ namespace Plugin.SailPlay.App.Workers
 
         public override void Elapsed()
         {
-            while (_clients == null)
+            while ((_clients ??= PluginContext.DepartmentClient) == null)
             {
                 Thread.Sleep(TimeSpan.FromSeconds(2));
             }

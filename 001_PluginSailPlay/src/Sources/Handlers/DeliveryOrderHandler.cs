@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -24,7 +24,7 @@ namespace Plugin.SailPlay.App.Handlers
         /// <summary>
         /// Список идентификаторов позиций, к которым уже добавлен комментарий.
         /// </summary>
-        private readonly List<Guid> _commentedItems = new List<Guid>();
+        private readonly ConcurrentBag<Guid> _commentedItems = new ConcurrentBag<Guid>();
 
         /// <summary>
         /// Конструктор события.
@@ -38,14 +38,16 @@ namespace Plugin.SailPlay.App.Handlers
                     .DeliveryOrderChanged
                     .Select(item => item.Entity)
                     .Where(item => item.Status == OrderStatus.New)
-                    .Throttle(TimeSpan.FromSeconds(1))
+                    .GroupBy(item => item.Id)
+                    .SelectMany(orderEvents => orderEvents.Throttle(TimeSpan.FromSeconds(1)))
                     .Subscribe(OnDeliveryCreated),
                 PluginContext
                     .Notifications
                     .DeliveryOrderChanged
                     .Select(item => item.Entity)
                     .Where(item => item.Status == OrderStatus.Closed)
-                    .Throttle(TimeSpan.FromSeconds(1))
+                    .GroupBy(item => item.Id)
+                    .SelectMany(orderEvents => orderEvents.Throttle(TimeSpan.FromSeconds(1)))
                     .Subscribe((item) => item.SetSailPlayAttributes(item.GetOrderAttributes(), null))
             };
         }

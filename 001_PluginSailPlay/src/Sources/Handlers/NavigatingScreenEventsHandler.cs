@@ -432,6 +432,7 @@ namespace Plugin.SailPlay.App.Handlers
                     try
                     {
                         var items = order.Items.OfType<IOrderCookingItem>();
+                        var firstName = order.GetCheckinData()?.FirstName?.Trim();
 
                         IEditSession editSession = operationService.CreateEditSession();
 
@@ -439,6 +440,9 @@ namespace Plugin.SailPlay.App.Handlers
 
                         foreach (IOrderCookingItem item in items)
                         {
+                            if (item.Comment?.Comment != firstName)
+                                continue;
+
                             if (item.Status == OrderItemStatus.Added)
                             {
                                 editSession.DeleteOrderItemComment(order, item);

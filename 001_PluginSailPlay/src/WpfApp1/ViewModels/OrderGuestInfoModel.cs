@@ -196,7 +196,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
                 try
                 {
                     var count = _ordersHistoryList?.Count ?? 0;
-                    return OrdersHistoryIndexView < count / 7;
+                    return OrdersHistoryIndexView < (count - 1) / 7;
                 }
                 catch (Exception e)
                 {
@@ -229,7 +229,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
                 try
                 {
                     var count = _pointsHistoryList?.Count ?? 0;
-                    return PointsHistoryIndexView < count / 7;
+                    return PointsHistoryIndexView < (count - 1) / 7;
                 }
                 catch (Exception e)
                 {
@@ -769,6 +769,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
         {
             RunLoadingOperation(() =>
             {
+                var isPointsActivated = IsPointsActivated;
                 if (IsPointsActivated)
                 {
                     Points = 0;
@@ -784,7 +785,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
                     Points = _pointsMax;
                 }
 
-                IsPointsActivated = !IsPointsActivated;
+                IsPointsActivated = !isPointsActivated;
 
                 var order = PluginContext.Operations.GetOrderById(OrderId);
                 order.SetPointsData(Points, _operationService);
@@ -820,6 +821,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
                     {
                         order.SetPromocodeStatus(PromocodeStatus, _operationService);
                         GoToErrorPromocodeView(Promocode);
+                        return;
                     }
                 }
 

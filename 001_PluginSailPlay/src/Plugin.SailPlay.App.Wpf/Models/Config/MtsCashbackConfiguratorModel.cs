@@ -31,7 +31,7 @@ namespace Plugin.SailPlay.App.Wpf.Models.Config {
             set {
                 if (_config.AuthorizationToken != value) {
                     _config.AuthorizationToken = value;
-                    _access = AccessStatus.None;
+                    Access = AccessStatus.None;
                     OnPropertyChanged(nameof(AuthorizationToken));
                 }
             }
@@ -42,7 +42,7 @@ namespace Plugin.SailPlay.App.Wpf.Models.Config {
             set {
                 if (_config.Server != value) {
                     _config.Server = value;
-                    _access = AccessStatus.None;
+                    Access = AccessStatus.None;
                     OnPropertyChanged(nameof(Server));
                 }
             }
@@ -86,7 +86,7 @@ namespace Plugin.SailPlay.App.Wpf.Models.Config {
                         Time = DateTime.Now
                     });
 
-                    if (response.StatusCode == HttpStatusCode.Forbidden) {
+                    if (response.StatusCode == HttpStatusCode.Forbidden || response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == 0 || (int) response.StatusCode >= 500) {
                         Access = AccessStatus.Fail;
                     } else {
                         Access = AccessStatus.Success;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Clients.CofixDelivery.Clients;
 using Clients.CofixDelivery.Models;
 using Clients.MtsPremium.Extensions;
@@ -17,10 +16,11 @@ namespace Plugin.SailPlay.App.Helpers.CoffixAuthorization
     public static class CoffixAuthorizationHelper
     {
         private const string configPath = "cofix_config.json";
+        private const string authorizationPath = "cofix_authorization.json";
 
         public static RestResponse<CofixOrder> CheckToken(ICofixClientConfig cofixClientConfig)
         {
-            RestClient client = new RestClient(cofixClientConfig.ApiUrl)
+            using RestClient client = new RestClient(cofixClientConfig.ApiUrl)
             {
                 Authenticator = new DeliveryClientAuthenticator(cofixClientConfig)
             }.UseNewtonsoftJson();
@@ -38,18 +38,17 @@ namespace Plugin.SailPlay.App.Helpers.CoffixAuthorization
         {
             try
             {
-                Assembly assembly = Assembly.GetExecutingAssembly();
-                string resourceName = "Plugin.SailPlay.App.Helpers.CoffixAuthorization.data.json";
-
-                using (Stream stream = assembly.GetManifestResourceStream(resourceName))
-                using (StreamReader reader = new StreamReader(stream))
+                string path = Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), authorizationPath);
+                if (!File.Exists(path))
                 {
-                    return JsonConvert.DeserializeObject<List<CoffixClientData>>(reader.ReadToEnd());
+                    return Enumerable.Empty<CoffixClientData>();
                 }
+
+                return JsonConvert.DeserializeObject<List<CoffixClientData>>(File.ReadAllText(path));
             }
             catch (Exception ex)
             {
-                Log.Error(ex, "An error occurred while getting authorization data from resources: {ErrorMessage}", ex.Message);
+                Log.Error(ex, "An error occurred while getting authorization data from the configs folder: {ErrorMessage}", ex.Message);
                 return Enumerable.Empty<CoffixClientData>();
             }
         }

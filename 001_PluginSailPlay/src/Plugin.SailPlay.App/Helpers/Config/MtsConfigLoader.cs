@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Clients.MtsPremium.Models;
 using Newtonsoft.Json;
 using Plugin.SailPlay.App.Helpers.MtsAuthorization.Models;
@@ -57,16 +56,15 @@ public sealed class MtsConfigLoader : BaseConfigLoader<MtsConfig>
     {
         try
         {
-            var assembly = Assembly.GetExecutingAssembly();
-            var resourceName = "Plugin.SailPlay.App.Helpers.MtsAuthorization.data.json";
+            var path = Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), "mts_authorization.json");
+            if (!File.Exists(path))
+                return Enumerable.Empty<MtsClientData>();
 
-            using var stream = assembly.GetManifestResourceStream(resourceName);
-            using var reader = new StreamReader(stream!);
-            return JsonConvert.DeserializeObject<List<MtsClientData>>(reader.ReadToEnd());
+            return JsonConvert.DeserializeObject<List<MtsClientData>>(File.ReadAllText(path));
         }
         catch (Exception ex)
         {
-            Log.Error(ex, "An error occurred while getting authorization data from resources: {ErrorMessage}", ex.Message);
+            Log.Error(ex, "An error occurred while getting authorization data from the configs folder: {ErrorMessage}", ex.Message);
             return Enumerable.Empty<MtsClientData>();
         }
     }

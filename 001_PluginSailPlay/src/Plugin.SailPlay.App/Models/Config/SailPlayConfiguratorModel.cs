@@ -33,7 +33,7 @@ namespace Plugin.SailPlay.App.Wpf.Models.Config
                 if (_config.StoreDepartmentId != value)
                 {
                     _config.StoreDepartmentId = value;
-                    _access = AccessStatus.None;
+                    Access = AccessStatus.None;
                     OnPropertyChanged(nameof(StoreDepartmentId));
                 }
             }
@@ -48,7 +48,7 @@ namespace Plugin.SailPlay.App.Wpf.Models.Config
                 if (_config.StoreDepartmentKey != value)
                 {
                     _config.StoreDepartmentKey = value;
-                    _access = AccessStatus.None;
+                    Access = AccessStatus.None;
                     OnPropertyChanged(nameof(StoreDepartmentKey));
                 }
             }
@@ -62,7 +62,7 @@ namespace Plugin.SailPlay.App.Wpf.Models.Config
                 if (_config.PinCode != value)
                 {
                     _config.PinCode = value;
-                    _access = AccessStatus.None;
+                    Access = AccessStatus.None;
                     OnPropertyChanged(nameof(PinCode));
                 }
             }
@@ -76,7 +76,7 @@ namespace Plugin.SailPlay.App.Wpf.Models.Config
                 if (_config.Server != value)
                 {
                     _config.Server = value;
-                    _access = AccessStatus.None;
+                    Access = AccessStatus.None;
                     OnPropertyChanged(nameof(Server));
                 }
             }
@@ -209,7 +209,7 @@ namespace Plugin.SailPlay.App.Wpf.Models.Config
                     PluginContext.AppCache.Remove(nameof(SailPlayConfig));
                     PluginContext.AppCache.Add(nameof(SailPlayConfig), _config, DateTimeOffset.Now.AddMinutes(1));
 
-                    _initConfig = _config;
+                    _initConfig = new SailPlayConfig { StoreDepartmentId = _config.StoreDepartmentId, StoreDepartmentKey = _config.StoreDepartmentKey };
                 });
             }
         }

@@ -36,7 +36,8 @@ namespace Plugin.SailPlay.App.Handlers
 
             var observerPaid = PluginContext.Notifications.OrderChanged.Where(e =>
                         e.EventType == EntityEventType.Updated && e.Entity.Status == OrderStatus.Paid)
-                        .Throttle(TimeSpan.FromSeconds(1));
+                        .GroupBy(e => e.Entity.Id)
+                        .SelectMany(orderEvents => orderEvents.Throttle(TimeSpan.FromSeconds(1)));
 
             var observerPaidSubscribe = observerPaid.Subscribe(PayAndCloseOrder);
 

@@ -82,7 +82,7 @@ namespace Plugin.SailPlay.App.Services
             }
             catch (Exception ex)
             {
-                _logger?.InfoFormat($"[ERROR] Error sending order", ex);
+                _logger?.Error("[ERROR] Error sending order", ex);
             }
         }
 

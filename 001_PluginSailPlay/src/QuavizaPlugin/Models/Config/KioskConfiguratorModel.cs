@@ -107,7 +107,9 @@ namespace Plugin.SailPlay.App.Wpf.Models.Config {
         }
 
         private void ShowQR() {
-            var renderer = new QRCoder.QRCode(new QRCodeGenerator().CreateQrCode(Informantion, QRCodeGenerator.ECCLevel.Q)).GetGraphic(20);
+            using var data = new QRCodeGenerator().CreateQrCode(Informantion, QRCodeGenerator.ECCLevel.Q);
+            using var code = new QRCoder.QRCode(data);
+            using var renderer = code.GetGraphic(20);
             using (MemoryStream stream = new MemoryStream()) {
                 renderer.Save(stream, ImageFormat.Png);
                 stream.Position = 0;

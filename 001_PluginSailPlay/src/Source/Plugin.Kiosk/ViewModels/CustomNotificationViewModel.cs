@@ -49,7 +49,7 @@ namespace Plugin.SailPlay.App.Wpf.ViewModels
         public CustomNotificationViewModel()
         {
             if (base.Model == null)
-                base.Model = new NotificationPopupModel();
+                base.Model = new CustomNotificationModel();
         }
     }
 }

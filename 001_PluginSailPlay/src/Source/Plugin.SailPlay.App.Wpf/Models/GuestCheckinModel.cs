@@ -108,7 +108,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
 					return;
 				}
 
-				if (string.IsNullOrWhiteSpace(_cardNumber))
+				if (string.IsNullOrWhiteSpace(value))
 				{
 					IsPhoneEnabled = true;
 					IsCardNumberEnabled = true;

@@ -191,7 +191,7 @@ namespace YandexPay.Sdk.Services
                 }
 
                 var yPaymentSum = order.ResultSum - order.Payments
-                    .Where(q => q.Type.Id.Equals(payment?.Id))
+                    .Where(q => !q.Type.Id.Equals(paymentId))
                     .Sum(s => s.Sum);
 
                 if (yPaymentSum == 0)
@@ -257,6 +257,7 @@ namespace YandexPay.Sdk.Services
                 catch (Exception e)
                 {
                     _logger.WithoutSentry().Error(e, "Error while removing old payment item");
+                    throw;
                 }
             }
         }

@@ -82,7 +82,7 @@ namespace YandexPay.Sdk.Processors
             catch (Exception e)
             {
                 _logger.WithoutSentry().Error(e, "Processed payment {0} is failed", paymentItem.Type.Name);
-                throw new PaymentActionFailedException($"Ошибка при оплате {paymentItem.Type.Name}");
+                throw e as PaymentActionFailedException ?? new PaymentActionFailedException($"Ошибка при оплате {paymentItem.Type.Name}");
             }
             finally
             {
@@ -200,7 +200,7 @@ namespace YandexPay.Sdk.Processors
             catch (Exception e)
             {
                 _logger.Error(e, $"Run {nameof(ReturnPayment)} is failed");
-                throw new PaymentActionFailedException($"Ошибка при оплате {paymentType?.Name ?? "Yandex quick pay"}");
+                throw e as PaymentActionFailedException ?? new PaymentActionFailedException($"Ошибка при оплате {paymentType?.Name ?? "Yandex quick pay"}");
             }
         }
 

@@ -92,14 +92,14 @@ namespace Plugin.SailPlay.App.Extensions.Order.Bravanex
                 if (item.PrimaryComponent != null)
                 {
                     var primaryItem = item.PrimaryComponent.GetOrderCompoundItem(item.Amount, calcData);
-                    primaryItem.Modifiers = item.CommonModifiers?.Select(s => s.GetModifierProductItem(calcData)).ToList();
+                    primaryItem.Modifiers = primaryItem.Modifiers.Concat(item.CommonModifiers?.Select(s => s.GetModifierProductItem(calcData)) ?? Enumerable.Empty<Item>()).ToList();
                     res.Add(primaryItem);
                 }
 
                 if (item.SecondaryComponent != null)
                 {
                     var secondaryItem = item.SecondaryComponent.GetOrderCompoundItem(item.Amount, calcData);
-                    secondaryItem.Modifiers = item.CommonModifiers?.Select(s => s.GetModifierProductItem(calcData)).ToList();
+                    secondaryItem.Modifiers = secondaryItem.Modifiers.Concat(item.CommonModifiers?.Select(s => s.GetModifierProductItem(calcData)) ?? Enumerable.Empty<Item>()).ToList();
                     res.Add(secondaryItem);
                 }
             }

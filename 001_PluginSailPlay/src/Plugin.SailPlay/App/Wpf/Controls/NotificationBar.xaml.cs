@@ -107,6 +107,8 @@ namespace Plugin.SailPlay.App.Wpf.Controls
         /// <param name="value">Новое значение</param>
         protected virtual void OnTypeChanged(NotificationType value)
         {
+            if (value != NotificationType.None && !string.IsNullOrWhiteSpace(Title))
+                Visibility = Visibility.Visible;
 
             switch (value)
             {

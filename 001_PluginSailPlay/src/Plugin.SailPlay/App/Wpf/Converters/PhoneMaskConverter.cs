@@ -30,7 +30,7 @@ namespace Plugin.SailPlay.App.Wpf.Converters
                 case "en-US":
                     return "+1999&&&&&999";
                 case "hy-AM":
-                    return "+36999&&&&999";
+                    return "+374999&&&&999";
                 case "pl-PL":
                     return "+48999&&&&999";
                 case "uk-UA":

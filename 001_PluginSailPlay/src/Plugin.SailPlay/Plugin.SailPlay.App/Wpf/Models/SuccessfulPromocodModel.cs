@@ -144,6 +144,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
             if(order.CashbackGiftAdded())
             {
                 Message = "Акция добавлена в данный заказ, нажмите кнопку 'Продолжить'";
+                ProductsVisible = Visibility.Collapsed;
             }
             else
             {

@@ -185,7 +185,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
 		{
 			_operationService = operationService;
 
-			if (viewManager == null)
+			if (viewManager == null && orderId.HasValue)
                 PluginContext.ViewSession.ShowView(() => ActionSelectorView.Generator(orderId.Value, viewManager, onError, _operationService));
 
 			_orderId = orderId;

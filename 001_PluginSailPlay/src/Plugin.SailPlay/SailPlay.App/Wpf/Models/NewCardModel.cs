@@ -186,7 +186,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
 			_operationService = operationService;
 			_viewManager = viewManager;
 
-			if (_viewManager == null)
+			if (_viewManager == null && orderId.HasValue)
                 PluginContext.ViewSession.ShowView(() => ActionSelectorView.Generator(orderId.Value, _viewManager, onError, _operationService));
 
 			_orderId = orderId;
@@ -387,7 +387,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
 						order.SetCheckinData(CheckinData.Parse(userData), _operationService);
 					}
 
-					if (!string.IsNullOrWhiteSpace(userData.FirstName) && !string.IsNullOrWhiteSpace(userData.LastName) && !string.IsNullOrWhiteSpace(userData.MiddleName))
+					if (_orderId.HasValue && !string.IsNullOrWhiteSpace(userData.FirstName) && !string.IsNullOrWhiteSpace(userData.LastName) && !string.IsNullOrWhiteSpace(userData.MiddleName))
 					{
 						PluginContext.ViewSession.ShowView(() => OrderGuestInfoView.Generator(_orderId.Value, _viewManager, _onError, _operationService));
 					}

@@ -29,7 +29,7 @@ namespace Plugin.SailPlay.App.Helpers
             {
                 ProductNumberToGuid = PluginContext.Operations
                     .GetAllProducts()
-                    .GroupBy(item => item.Number)
+                    .GroupBy(item => item.Number.ToLower())
                     .ToDictionary(item => item.Key.ToLower(), item => item.First().Id);
             }
 

@@ -97,7 +97,7 @@ namespace Plugin.SailPlay.App.Helpers
                 return null;
             }
 
-            string serviceMsg = responceData.Promocodes.FirstOrDefault()?.PossibleMarketingAction
+            string serviceMsg = foundPromocode.PossibleMarketingAction
                 .FirstOrDefault(p => !string.IsNullOrEmpty(p.ServiceMsg))
                 ?.ServiceMsg;
 

@@ -100,7 +100,8 @@ namespace Plugin.SailPlay.App.Extensions.Order.SailPlay
 
             if (calcData is null)
             {
-                Log.Information("Cache update skipped for key {Key}: calcData is null", key);
+                PluginContext.AppCache.Remove(key);
+                Log.Information("Cache cleared for key {Key}: calcData is null", key);
 
                 return;
             }
