@@ -770,7 +770,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
             RunLoadingOperation(() =>
             {
                 var isPointsActivated = IsPointsActivated;
-                if (IsPointsActivated)
+                if (isPointsActivated)
                 {
                     Points = 0;
                 }
