@@ -4,7 +4,6 @@ using Ninject;
 using Plugin.SailPlay.App.Handlers;
 using Plugin.SailPlay.App.Processors;
 using Plugin.SailPlay.App.Workers;
-using Processors.SailPlay;
 using Resto.Front.Api.Exceptions;
 using Serilog;
 using YandexPay.Sdk.Processors;

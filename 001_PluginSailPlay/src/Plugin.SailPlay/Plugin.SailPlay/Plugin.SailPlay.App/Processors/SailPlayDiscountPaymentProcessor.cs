@@ -14,7 +14,7 @@ using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.UI;
 using Serilog;
 
-namespace Processors.SailPlay
+namespace Plugin.SailPlay.App.Processors
 {
 
     [UsedImplicitly]

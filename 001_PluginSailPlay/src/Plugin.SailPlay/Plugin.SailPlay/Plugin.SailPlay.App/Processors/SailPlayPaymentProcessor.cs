@@ -15,7 +15,7 @@ using Serilog;
 using System;
 
 
-namespace Processors.SailPlay
+namespace Plugin.SailPlay.App.Processors
 {
 
     [UsedImplicitly]

@@ -1,6 +1,6 @@
 using Resto.Front.Api.Data.Orders;
 
-namespace SailPlayPlugin.App.Extensions;
+namespace Plugin.SailPlay.App.Extensions;
 
 public static class DeliveryOrderExtensions
 {

@@ -5,7 +5,7 @@ using Plugin.SailPlay.App.Services;
 using Resto.Front.Api;
 using YandexPay.Sdk.Interfaces;
 
-namespace YandexPay.Sdk.Converters.Transforms;
+namespace Plugin.SailPlay.App.Converters.Transforms;
 
 public class QuickCheckinTransformer : IStringTransformer
 {
@@ -23,7 +23,7 @@ public class QuickCheckinTransformer : IStringTransformer
             _ => throw new ArgumentOutOfRangeException(nameof(input), input, null)
         };
         
-        PluginContext.Log.Info($"[QuickCheckinTransformer] - {text}");
+        Resto.Front.Api.PluginContext.Log.Info($"[QuickCheckinTransformer] - {text}");
         
         return QuickCheckinHelper.ConvertFromBarcode(text);
     }

@@ -1,7 +1,7 @@
 using System;
 using YandexPay.Sdk.Interfaces;
 
-namespace YandexPay.Sdk.Converters.Transforms;
+namespace Plugin.SailPlay.App.Converters.Transforms;
 
 public class StringTransformer : IStringTransformer
 {
