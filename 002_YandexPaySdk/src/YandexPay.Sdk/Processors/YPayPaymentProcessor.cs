@@ -104,7 +104,7 @@ namespace YandexPay.Sdk.Processors
                 if (payment == null)
                     throw new PaymentActionFailedException("Ошибка \"504\". Нет связи с Yandex.Pay\r\nПроверьте интернет-соединение");
 
-                if (_reasonPatterns.Any(_ => payment?.Reason?.IndexOf(_, StringComparison.OrdinalIgnoreCase) >= 0))
+                if (_reasonPatterns.Any(pattern => payment?.Reason?.IndexOf(pattern, StringComparison.OrdinalIgnoreCase) >= 0))
                 {
                     token = _transformerProcessor.Process(_viewService.ShowScanRequestHandlingView());
                 }
@@ -145,7 +145,7 @@ namespace YandexPay.Sdk.Processors
                         
                         if (orderPaymentStatus != null && orderPaymentStatus.Value == PaymentStatus.PENDING)
                         {
-                            if (_insufficientFundsPatterns.Any(_ => status?.Data?.Order?.Reason?.ToString().IndexOf(_, StringComparison.OrdinalIgnoreCase) >= 0))
+                            if (_insufficientFundsPatterns.Any(pattern => status?.Data?.Order?.Reason?.IndexOf(pattern, StringComparison.OrdinalIgnoreCase) >= 0))
                                 throw new PaymentActionFailedException($"Недостаточно средств у покупателя\r\n(на выбраном методе оплаты в акаунте Yandex.Pay)");
                             
                             if (status.Data.Operations.Any(s => s.OperationType == Operations.PAYMENT && s.Status == Enums.Status.FAIL))

@@ -23,8 +23,7 @@ namespace YandexPay.Sdk.Services
                 {
                     throw new InvalidOperationException("Unknown QR payload");
                 }
-                var c = transformer.Convert(input);
-                return transformer.Revert(c);
+                return transformer.Revert(transformer.Convert(input));
             }
             catch (Exception ex)
             {
