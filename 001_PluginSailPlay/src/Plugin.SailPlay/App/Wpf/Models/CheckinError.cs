@@ -75,10 +75,10 @@ namespace Plugin.SailPlay.App.Wpf.Models
                 }
                 else
                 {
-                    var checkInErrorViewModel1 = ViewModel as CheckInErrorViewModel;
-                    if (checkInErrorViewModel1 != null)
+                    var checkInErrorViewModel = ViewModel as CheckInErrorViewModel;
+                    if (checkInErrorViewModel != null)
                     {
-                        checkInErrorViewModel1.ShowError("Некорректный штрихкод. Повторите сканирование.");
+                        checkInErrorViewModel.ShowError("Некорректный штрихкод. Повторите сканирование.");
                     }
                 }
             });

@@ -148,10 +148,10 @@ namespace Plugin.SailPlay.App.Wpf.Models
             get => _bonusProductCollection;
             set
             {
-                var valideRecommendationProductCollection = GetValideRecommendationProductCollection(value);
-                if (valideRecommendationProductCollection != _bonusProductCollection)
+                var valideBonusProductCollection = GetValideRecommendationProductCollection(value);
+                if (valideBonusProductCollection != _bonusProductCollection)
                 {
-                    _bonusProductCollection = valideRecommendationProductCollection;
+                    _bonusProductCollection = valideBonusProductCollection;
                     OnPropertyChanged();
                     OnPropertyChanged("IsBonusProductCollectionEmpty");
                 }
@@ -1253,10 +1253,10 @@ namespace Plugin.SailPlay.App.Wpf.Models
                     }
                     else if (new BonusLinkValidator().Validate(barcode).IsValid)
                     {
-                        var resultPromocodeData =
+                        var promocodeStatus =
                             BarcodeScannedHelper.OnBonusLinkScanned(barcode, order, _operationService, _viewManager);
 
-                        if (resultPromocodeData == PromocodeHelper.PromocodeStatus.Applied)
+                        if (promocodeStatus == PromocodeHelper.PromocodeStatus.Applied)
                         {
                             RemovePromocode();
                             PromocodeStatus = PromocodeHelper.PromocodeStatus.Disabled;
@@ -1264,7 +1264,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
                         }
                         else
                         {
-                            PromocodeStatus = resultPromocodeData;
+                            PromocodeStatus = promocodeStatus;
                             order.SetPromocodeStatus(PromocodeStatus, null);
                             GoToErrorPromocodeView(barcode);
                         }
@@ -1292,8 +1292,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
 
                     ViewModel.Window.Dispatcher.Invoke(() =>
                     {
-                        var viewValue = ((UsePromocodeView) ViewModel.Window);
-                        ((RelayCommand) viewValue.ContinueButton.Command)
+                        ((RelayCommand) ((UsePromocodeView) ViewModel.Window).ContinueButton.Command)
                             .RaiseCanExecuteChanged();
                     });
                 }

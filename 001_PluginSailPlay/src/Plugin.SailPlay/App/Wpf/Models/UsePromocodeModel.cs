@@ -118,9 +118,9 @@ namespace Plugin.SailPlay.App.Wpf.Models
         {
             try
             {
-                var discount = Promocode;
+                var promocode = Promocode;
                 RemovePromocode();
-                Promocode = KeyboardHelper.ShowKeyboard(_viewManager, ViewModel.Window, CultureHelper.GetCultureString("string_enter_promo_code"), discount, 12);
+                Promocode = KeyboardHelper.ShowKeyboard(_viewManager, ViewModel.Window, CultureHelper.GetCultureString("string_enter_promo_code"), promocode, 12);
             }
             catch (Exception ex)
             {
@@ -231,9 +231,7 @@ namespace Plugin.SailPlay.App.Wpf.Models
                     }
                     else if (cashbackValidationResult.IsValid)
                     {
-                        var result = BarcodeScannedHelper.OnCashbackBarcodeScanned(barcode, order, _operationService, _viewManager, WindowsParrent.UsePromocode);
-
-                        if (result)
+                        if (BarcodeScannedHelper.OnCashbackBarcodeScanned(barcode, order, _operationService, _viewManager, WindowsParrent.UsePromocode))
                         {
                             CheckOrderMtsCacheback(order);
                         }

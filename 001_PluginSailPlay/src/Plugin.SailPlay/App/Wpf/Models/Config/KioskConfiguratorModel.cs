@@ -82,12 +82,12 @@ namespace Plugin.SailPlay.App.Wpf.Models.Config {
 
         public void CreateCode() {
             RunLoadingOperation(() => {
-                var request = PluginContext.KioskClient.CreateCode(_config.StoreDepartmentId, _config.StoreDepartmentKey);
+                var response = PluginContext.KioskClient.CreateCode(_config.StoreDepartmentId, _config.StoreDepartmentKey);
 
-                if (request.StatusCode == HttpStatusCode.Created) {
-                    if (!string.IsNullOrEmpty(request.Data?.Code)) {
+                if (response.StatusCode == HttpStatusCode.Created) {
+                    if (!string.IsNullOrEmpty(response.Data?.Code)) {
                         IsSuccess = true;
-                        KioskCode = request.Data.Code;
+                        KioskCode = response.Data.Code;
                         return;
                     } else {
                         Log.Error("Create kiosk code request was successful, but code string was empty");
