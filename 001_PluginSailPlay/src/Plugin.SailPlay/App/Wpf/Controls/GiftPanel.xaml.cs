@@ -17,7 +17,7 @@ namespace Plugin.SailPlay.App.Wpf.Controls
         public GiftPanel()
         {
             InitializeComponent();
-            CultureHelper.SetLanguageDictionary((UserControl) this);
+            CultureHelper.SetLanguageDictionary(this);
         }
 
         /// <summary>

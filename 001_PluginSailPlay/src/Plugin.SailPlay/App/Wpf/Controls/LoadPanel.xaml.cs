@@ -15,7 +15,7 @@ namespace Plugin.SailPlay.App.Wpf.Controls
         public LoadPanel()
         {
             InitializeComponent();
-            CultureHelper.SetLanguageDictionary((UserControl)this);
+            CultureHelper.SetLanguageDictionary(this);
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace Plugin.SailPlay.App.Wpf.Controls
         public NotificationBar()
         {
             InitializeComponent();
-            CultureHelper.SetLanguageDictionary((UserControl)this);
+            CultureHelper.SetLanguageDictionary(this);
             Title = string.Empty;
             Text = string.Empty;
             Type = NotificationType.None;

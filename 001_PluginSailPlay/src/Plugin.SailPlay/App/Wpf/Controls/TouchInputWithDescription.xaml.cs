@@ -177,17 +177,17 @@ namespace Plugin.SailPlay.App.Wpf.Controls
                     .DisposeWith(disposable);
 
                 this.OneWayBind(ViewModel, x => x.Text, x => x.ButtonElement.ContentStringFormat,
-                        _ =>
+                        text =>
                         {
                             return PresenterType == InputPresenterType.PinCode ?
-                                new Converters.Presenters.PinCodePresenter().Convert(_)
+                                new Converters.Presenters.PinCodePresenter().Convert(text)
                                 : PresenterType == InputPresenterType.PhoneNumber ?
-                                    new Converters.Presenters.PhonePresenter().Convert(_)
+                                    new Converters.Presenters.PhonePresenter().Convert(text)
                                     : PresenterType == InputPresenterType.Date ?
-                                        new Converters.Presenters.DatePresenter().Convert(_) :
+                                        new Converters.Presenters.DatePresenter().Convert(text) :
                                         PresenterType == InputPresenterType.Password ?
-                                            new Converters.Presenters.PasswordPresenter().Convert(_) :
-                                            !string.IsNullOrEmpty(_) ? _ : string.Empty;
+                                            new Converters.Presenters.PasswordPresenter().Convert(text) :
+                                            !string.IsNullOrEmpty(text) ? text : string.Empty;
                         })
                     .DisposeWith(disposable);
 
@@ -211,18 +211,18 @@ namespace Plugin.SailPlay.App.Wpf.Controls
                     .DisposeWith(disposable);
 
                 this.OneWayBind(ViewModel, x => x.CountText, x => x.SizeTextBlock.Visibility,
-                    _ =>
+                    countText =>
                     {
-                        return !string.IsNullOrEmpty(_)
+                        return !string.IsNullOrEmpty(countText)
                                 ? Visibility.Visible
                                 : Visibility.Collapsed;
                     })
                     .DisposeWith(disposable);
 
                 this.OneWayBind(ViewModel, x => x.IsCleanable, x => x.ClearButton.Visibility,
-                    _ =>
+                    isCleanable =>
                     {
-                        return _ ?
+                        return isCleanable ?
                         Visibility.Visible : Visibility.Collapsed;
                     })
                     .DisposeWith(disposable);

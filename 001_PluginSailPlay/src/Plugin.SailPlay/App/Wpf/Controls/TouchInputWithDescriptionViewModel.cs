@@ -19,18 +19,18 @@ namespace Plugin.SailPlay.App.Wpf.Controls
         {
             _view = view;
             
-            CanClearPromocodeObservable = this.WhenAnyValue(
+            CanClearTextObservable = this.WhenAnyValue(
                 x => x.IsCleanable,
                 x => x.Text,
                 CanClearText
             );
-            ClearTextCommand = ReactiveCommand.CreateFromObservable(ClearText, CanClearPromocodeObservable);
+            ClearTextCommand = ReactiveCommand.CreateFromObservable(ClearText, CanClearTextObservable);
             EditCommand = ReactiveCommand.CreateFromObservable(Edit);
             
-            var d = new System.Reactive.Disposables.CompositeDisposable();
-            d.Add(this.WhenAnyValue(vm => vm.IsCountable, vm => vm.MaxSize, vm => vm.Text)
+            var disposables = new System.Reactive.Disposables.CompositeDisposable();
+            disposables.Add(this.WhenAnyValue(vm => vm.IsCountable, vm => vm.MaxSize, vm => vm.Text)
                 .Subscribe(OnTextChange));
-            d.Add(ClearTextCommand.ThrownExceptions.Subscribe(ex => { }));
+            disposables.Add(ClearTextCommand.ThrownExceptions.Subscribe(ex => { }));
         }
         
         [Reactive]
@@ -66,7 +66,7 @@ namespace Plugin.SailPlay.App.Wpf.Controls
         
         public ReactiveCommand<Unit, Unit> EditCommand { get; }
         
-        public IObservable<bool> CanClearPromocodeObservable { get; }
+        public IObservable<bool> CanClearTextObservable { get; }
         
         public IObservable<Unit> ClearText()
         {

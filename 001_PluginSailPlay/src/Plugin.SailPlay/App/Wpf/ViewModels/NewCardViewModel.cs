@@ -14,9 +14,7 @@ namespace Plugin.SailPlay.App.Wpf.ViewModels
         {
             get
             {
-                var result = Model?.NumberSecondsBeforeSending;
-
-                return result.HasValue ? result.Value : 0;
+                return Model?.NumberSecondsBeforeSending ?? 0;
             }
             set
             {

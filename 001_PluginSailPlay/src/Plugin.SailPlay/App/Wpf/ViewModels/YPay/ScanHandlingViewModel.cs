@@ -10,7 +10,7 @@ namespace Plugin.SailPlay.App.Wpf.ViewModels.YPay
 
         public ScanHandlingModel Model => base.Model as ScanHandlingModel;
 
-        public Action<string> _scanHandler
+        public Action<string> ScanHandler
         {
             get => Model?.ScanHandler;
             set => Model.ScanHandler = value;
