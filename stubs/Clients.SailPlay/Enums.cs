@@ -12,7 +12,6 @@ namespace Clients.SailPlay.Enums
 
 namespace Clients.SailPlay.Params
 {
-    // Literal 0 (CheckinData) and default(KeyValuePair) both mean the phone.
     public enum UserIdParam { Phone = 0, PhoneNumber = Phone, Card, PartnerKey }
 
     public enum FromUserParam { CardNumber }

@@ -46,7 +46,7 @@ namespace Plugin.SailPlay.App.Models
 
         public Clients.SailPlay.Models.UserData GetSailPlayUserData()
         {
-            return PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(0, UserPhone))?.Data;
+            return PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, UserPhone))?.Data;
         }
 
         private static readonly List<string> AllowedTagNames = new List<string>()
@@ -83,7 +83,7 @@ namespace Plugin.SailPlay.App.Models
                 tagNames.AddRange(AllowedTagNames);
                 tagNames = tagNames.Distinct().ToList();
 
-                var responce = PluginContext.UserClient.GetUserTags(new KeyValuePair<UserIdParam, object>(0, UserPhone), tagNames);
+                var responce = PluginContext.UserClient.GetUserTags(new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, UserPhone), tagNames);
                 var content = responce.Data;
 
                 if (content != null && content.Status == ResponceStatus.Ok)
@@ -139,7 +139,7 @@ namespace Plugin.SailPlay.App.Models
         {
             try
             {
-                var actionsBalanceResponceContent = PluginContext.UserClient.GetUserActionsBalance(new KeyValuePair<UserIdParam, object>(0, UserPhone)).Data;
+                var actionsBalanceResponceContent = PluginContext.UserClient.GetUserActionsBalance(new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, UserPhone)).Data;
 
                 if (actionsBalanceResponceContent != null && actionsBalanceResponceContent.Status == ResponceStatus.Ok)
                 {
@@ -419,7 +419,7 @@ namespace Plugin.SailPlay.App.Models
 
         private List<string> GetVisibleTags()
         {
-            var guestTags = new List<string>();
+            var visibleTags = new List<string>();
             var responce = PluginContext.UserClient.GetCategoriesList();
             var content = responce.Data;
 
@@ -438,19 +438,19 @@ namespace Plugin.SailPlay.App.Models
 
                 if (tagsContent != null && tagsContent.Status == ResponceStatus.Ok)
                 {
-                    guestTags = tagsContent.Data
+                    visibleTags = tagsContent.Data
                                            .Where(x => !x.IsCategory)
                                            .Select(x => x.Name)
                                            .ToList();
                 }
             }
 
-            if (!guestTags.Any())
+            if (!visibleTags.Any())
             {
                 Log.Information("No tags found in category Visible");
             }
 
-            return guestTags;
+            return visibleTags;
         }
 
         private string PrettifyOrderNum(string orderNum)
