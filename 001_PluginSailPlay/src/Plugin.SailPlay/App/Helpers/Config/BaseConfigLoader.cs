@@ -37,8 +37,8 @@ public abstract class BaseConfigLoader<TConfig>
 
     protected virtual string GetBackupConfigFilePath()
     {
-        var currentUsersFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-        var backupAppFolderPath = Path.Combine(currentUsersFolderPath, "VersionControl", "UpdateSystem", "backup", "plugins");
+        var commonAppDataFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+        var backupAppFolderPath = Path.Combine(commonAppDataFolderPath, "VersionControl", "UpdateSystem", "backup", "plugins");
         var workFolder = new DirectoryInfo(PluginContext.Integration.GetConfigsDirectoryPath()).Name;
         var backFilePath = Path.Combine(backupAppFolderPath, workFolder, ConfigFileName);
         

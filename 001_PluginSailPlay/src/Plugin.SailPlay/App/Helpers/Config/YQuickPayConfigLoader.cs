@@ -35,9 +35,9 @@ namespace Plugin.SailPlay.App.Helpers.Config
                         return config;
                     });
             }
-            YPayConfiguration config1 = LoadConfig();
-            PluginContext.AppCache.Add("ConfigCache_" + ConfigFileName, config1, DateTime.Now + CacheExpiration);
-            return config1;
+            YPayConfiguration configFile = LoadConfig();
+            PluginContext.AppCache.Add("ConfigCache_" + ConfigFileName, configFile, DateTime.Now + CacheExpiration);
+            return configFile;
 
             YPayConfiguration LoadConfig()
             {
@@ -60,18 +60,18 @@ namespace Plugin.SailPlay.App.Helpers.Config
 
                 try
                 {
-                    YPayConfiguration c;
+                    YPayConfiguration config;
 
                     if (File.Exists(path))
                     {
                         string configData = File.ReadAllText(path);
 
-                        c = configData.FromXml<YPayConfiguration>();
+                        config = configData.FromXml<YPayConfiguration>();
 
-                        if (c == null)
+                        if (config == null)
                         {
                             Log.Information("Загруженный локальный конфиг оказался пустым, будет применен стандартный\n ConfigData: " + configData);
-                            c = GetDefaultConfig();
+                            config = GetDefaultConfig();
                         }
                         else
                         {
@@ -82,14 +82,14 @@ namespace Plugin.SailPlay.App.Helpers.Config
                     else
                     {
                         var globalConfig = new PluginConfigLoader().Load(useCache: true);
-                        c = new YPayConfiguration
+                        config = new YPayConfiguration
                         {
                             BranchId = globalConfig.YPayConfiguration.BranchId,
                             OrderPrefix = globalConfig.YPayConfiguration.OrderPrefix
                         };
-                        this.Save(c);
+                        this.Save(config);
                     }
-                    return c;
+                    return config;
                 }
                 catch (InvalidOperationException e)
                 {
@@ -101,8 +101,7 @@ namespace Plugin.SailPlay.App.Helpers.Config
                     Log.Information("Будет использован дефолтный конфиг.");
                 }
 
-                var defaultConfig = GetDefaultConfig();
-                return defaultConfig;
+                return GetDefaultConfig();
             }
         }
 

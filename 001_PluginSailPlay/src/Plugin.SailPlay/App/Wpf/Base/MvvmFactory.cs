@@ -37,7 +37,7 @@ namespace Plugin.SailPlay.App.Wpf.Base
         public static UserControl ViewModelInit<TControl>(this TControl view, BaseModel model, BaseViewModel viewModel)
             where TControl : UserControl
         {
-            return (UserControl)MvvmFactory.CreateControl(model, viewModel, view);
+            return MvvmFactory.CreateControl(model, viewModel, view);
         }
     }
     

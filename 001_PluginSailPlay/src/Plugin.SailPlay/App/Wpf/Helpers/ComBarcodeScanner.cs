@@ -36,7 +36,7 @@ namespace Plugin.SailPlay.App.Wpf.Helpers
 
                 Task.Run(() =>
                 {
-                    var port1 = barcodeScannerConfig.PortName;
+                    var portName = barcodeScannerConfig.PortName;
 
                     try
                     {
@@ -49,7 +49,7 @@ namespace Plugin.SailPlay.App.Wpf.Helpers
                     }
                     catch (Exception ex)
                     {
-                        Log.Error(ex, "Failed to open connection to {ComName} scanner:{ErrorMessage}", port1, ex.Message);
+                        Log.Error(ex, "Failed to open connection to {ComName} scanner:{ErrorMessage}", portName, ex.Message);
                     }
                 });             
             }
@@ -67,8 +67,6 @@ namespace Plugin.SailPlay.App.Wpf.Helpers
 
                         Task.Run(() =>
                         {
-                            var port1 = portName;
-
                             try
                             {
                                 port.Open();
@@ -80,7 +78,7 @@ namespace Plugin.SailPlay.App.Wpf.Helpers
                             }
                             catch (Exception ex)
                             {
-                                Log.Error(ex, "Failed to open connection to {ComName} scanner:{ErrorMessage}", port1, ex.Message);
+                                Log.Error(ex, "Failed to open connection to {ComName} scanner:{ErrorMessage}", portName, ex.Message);
                             }
                         });             
                     }

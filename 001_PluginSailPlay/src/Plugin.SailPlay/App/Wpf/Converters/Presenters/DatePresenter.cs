@@ -39,13 +39,13 @@ namespace Plugin.SailPlay.App.Wpf.Converters.Presenters
         /// <summary>
         /// Конвертация
         /// </summary>
-        /// <param name="phone">Исходное значение</param>
+        /// <param name="date">Исходное значение</param>
         /// <returns>Результат конвертации</returns>
-        public string Convert(string phone)
+        public string Convert(string date)
         {
-            if (TryConvert(phone, typeof(string), null, out var result))
+            if (TryConvert(date, typeof(string), null, out var result))
                 return (string)result;
-            return phone;
+            return date;
         }
 
         /// <summary>
