@@ -20,10 +20,10 @@ namespace Plugin.SailPlay.App.Extensions
                 ObjectCreationHandling = ObjectCreationHandling.Replace
             };
             return source != null
-                ? _SERIALIZE_OBJECT(source, jsonSerializerSettings)
+                ? SerializeObject(source, jsonSerializerSettings)
                 : string.Empty;
 
-            string _SERIALIZE_OBJECT(object? value, JsonSerializerSettings settings) =>
+            string SerializeObject(object? value, JsonSerializerSettings settings) =>
                 JsonConvert.SerializeObject(value, settings);
         }
 

@@ -366,7 +366,7 @@ namespace Plugin.SailPlay.App.Handlers
                                 return;
                         }
 
-                        var items = order.Items.Cast<IOrderRootItem>().Where(item => item is IOrderCookingItem).Cast<IOrderCookingItem>().Where(item => string.IsNullOrEmpty(item.Comment?.Comment));
+                        var items = order.Items.Where(item => item is IOrderCookingItem).Cast<IOrderCookingItem>().Where(item => string.IsNullOrEmpty(item.Comment?.Comment));
 
                         IEditSession editSession = operationService.CreateEditSession();
 

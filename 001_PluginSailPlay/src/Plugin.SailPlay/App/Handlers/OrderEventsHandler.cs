@@ -46,11 +46,11 @@ namespace Plugin.SailPlay.App.Handlers
                 .PaymentScreenUpdated
                 .Subscribe(args => { Task.Factory.StartNew(() => { PluginContext.BravanexClientService.SendOrder.OnNext(new RxOrderEvent { OrderId = args.Item1.OrderId }); }); });
 
-            var orderClosedObserver = PluginContext.Notifications.OrderStorned.Subscribe(DeleteOrderFromSailPlay);
+            var orderStornedSubscription = PluginContext.Notifications.OrderStorned.Subscribe(DeleteOrderFromSailPlay);
 
             _disposable = new CompositeDisposable
             {
-                observerOrdersData, observerPaidSubscribe, paymentScreenUpdatedSubscribe, orderClosedObserver
+                observerOrdersData, observerPaidSubscribe, paymentScreenUpdatedSubscribe, orderStornedSubscription
             };
         }
         

@@ -130,7 +130,7 @@ namespace Plugin.SailPlay.App.Extensions.Order
             var isOrderPublic = order.Status != OrderStatus.Closed;
 
             IEditSession session = operationService.CreateEditSession();
-            session.AddOrderExternalData(key, jsonData, isOrderPublic, (IOrderStub)order);
+            session.AddOrderExternalData(key, jsonData, isOrderPublic, order);
             session.SubmitChanges(operationService);
             
             Serilog.Log.Information("Set external data to order {OrderNum}:{OrderId} public:{IsPublic} key:{Key} data:{@Data}",

@@ -147,8 +147,6 @@ public static class OrderSailPlayAttributesExtensions
     /// </summary>
     private static string GetTimeoutValue(this Resto.Front.Api.Data.Orders.IOrder order)
     {
-        string timeoutValue = null;
-
         if (order is Resto.Front.Api.Data.Orders.IDeliveryOrder)
         {
             return null;
@@ -163,7 +161,7 @@ public static class OrderSailPlayAttributesExtensions
             Log.Error(ex, "An error occurred while attempting to determine the value of the Timeout attribute: {ErrorMessage}", ex.Message);
         }
 
-        return timeoutValue;
+        return null;
     }
 
     /// <summary>
