@@ -2,7 +2,6 @@ using System;
 using Plugin.SailPlay.App.Helpers;
 using Plugin.SailPlay.App.Models;
 using Plugin.SailPlay.App.Services;
-using Resto.Front.Api;
 using YandexPay.Sdk.Interfaces;
 
 namespace Plugin.SailPlay.App.Converters.Transforms;

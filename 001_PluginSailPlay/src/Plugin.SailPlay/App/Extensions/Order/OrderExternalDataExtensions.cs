@@ -8,7 +8,6 @@ using Polly.Retry;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Editors;
-using Resto.Front.Api.Editors.Stubs;
 using Resto.Front.Api.Exceptions;
 using Serilog;
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using System.Windows.Controls;
 using Plugin.SailPlay.App.Helpers;
 
 namespace Plugin.SailPlay.App.Wpf.Controls
